@@ -1,0 +1,82 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Parameters.Hints;
+using Grasshopper.Kernel.Types;
+using Welredex.Data.Attributes;
+using Welredex.Data.Components;
+using Welredex.Data.GUI;
+using Welredex.Data.Params;
+using Welredex.Data.Params.ValueLists;
+using Welredex.Data.Params.ValueLists.Attributes;
+using Welredex.Data.Utilities;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Rhino;
+using Ookii.Dialogs.WinForms;
+using Welredex.Data.GUI.SwitchButton;
+using Welredex.Data.Params.Menu;
+
+namespace Welredex.Data.Components
+{
+    /// <summary>
+    /// Grasshopper component that spreads the items held by a single ink list input into a flat
+    /// list output.
+    /// </summary>
+    public class Component_UnPackList : GH_Component
+    {
+
+        protected override Bitmap Icon
+        {
+            get
+            {
+                return Properties.Resources.data_unpacklist;
+            }
+        }
+        public override GH_Exposure Exposure
+        {
+            get { return GH_Exposure.secondary; }
+        }
+        public override Guid ComponentGuid
+        {
+            // The GUID identifies this component in saved documents, so changing it breaks files
+            // that already contain it.
+            get { return new Guid("c4c24638-7790-45c2-8e0c-01ce14382cbe"); }
+        }
+
+        public Component_UnPackList()
+
+          : base("Unpack " + Welredex.Data.Params.Constants.InkList.name, "Unpack " + Welredex.Data.Params.Constants.InkList.name, "--------------------------", Constants.uiCategory, Constants.uiSubcategory)
+        {
+        }
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddGenericParameter(Welredex.Data.Params.Constants.InkList.name, Welredex.Data.Params.Constants.InkList.nickname, Welredex.Data.Params.Constants.InkList.description, GH_ParamAccess.item);
+        }
+
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddGenericParameter("List", "List", "...", GH_ParamAccess.list);
+        }
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            // Stays null when nothing is connected, so the GetList call below depends on an input
+            // being present.
+            GH_InkList ink_list = null;
+            DA.GetData(0, ref ink_list);
+            List<IGH_Goo> list = new List<IGH_Goo>();
+            // Copies the items into a fresh list so the output does not share the list object
+            // returned by GetList.
+            list.AddRange(ink_list.GetList);
+            DA.SetDataList(0, list);
+        }
+
+        protected override string HtmlHelp_Source()
+        {
+            return new Welredex_HtmlFormatter(this, Name, Description, GenerateParameterHelp(), Constants.website).HtmlFormat();
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Attributes;
+using System;
+using System.Drawing;
+
+namespace Welredex.Data.Params
+{
+	/// <summary>
+	/// Draws a key-select component with only the first input's wires and a custom set of grips.
+	/// The owner needs at least one input, or indexing Input[0] throws.
+	/// </summary>
+	public class KeySelectComponentAttributes : GH_ComponentAttributes
+	{
+		public KeySelectComponentAttributes(GH_Component owner) : base(owner)
+		{
+		}
+
+		protected override void Layout()
+		{
+			base.Layout();
+		}
+
+		protected override void PrepareForRender(GH_Canvas canvas)
+		{
+			base.PrepareForRender(canvas);
+		}
+
+		protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
+		{
+			// Only the first input's wires are drawn on the wires channel. Wires into any other
+			// input are not drawn.
+			if (channel == GH_CanvasChannel.Wires)
+			{
+				Owner.Params.Input[0].Attributes.RenderToCanvas(canvas, GH_CanvasChannel.Wires);
+				return;
+			}
+			// Channels other than Wires and Objects draw nothing for this component.
+			if (channel != GH_CanvasChannel.Objects)
+			{
+				return;
+			}
+	
+			RenderComponentCapsule_LLO(canvas, graphics, true, true, true, true, true, true);
+		}
+
+		/// <summary>
+		/// Each flag switches one part of the drawing on or off. Render passes true for all of
+		/// them.
+		/// </summary>
+		public void RenderComponentCapsule_LLO(GH_Canvas canvas, Graphics graphics, bool drawComponentBaseBox, bool drawComponentNameBox, bool drawJaggedEdges, bool drawParameterGrips, bool drawParameterNames, bool drawZuiElements)
+		{
+			GH_Palette impliedPalette = GH_CapsuleRenderEngine.GetImpliedPalette(Owner);
+			GH_Capsule capsule = GH_Capsule.CreateCapsule(Bounds, impliedPalette);
+			GH_PaletteStyle impliedStyle = GH_CapsuleRenderEngine.GetImpliedStyle(impliedPalette, Selected, Owner.Locked, Owner.Hidden);
+			// With grips off, every input and output still gets a grip. With grips on, only the
+			// first input and all outputs get one.
+			if (!drawParameterGrips)
+			{
+				foreach (IGH_Param current in Owner.Params.Input)
+				{
+					capsule.AddInputGrip(current.Attributes.InputGrip.Y);
+				}
+				foreach (IGH_Param current2 in Owner.Params.Output)
+				{
+					capsule.AddOutputGrip(current2.Attributes.OutputGrip.Y);
+				}
+			}
+			else
+			{
+				capsule.AddInputGrip(Owner.Params.Input[0].Attributes.InputGrip.Y);
+				for (int i = 0; i < Owner.Params.Output.Count; i++)
+				{
+					capsule.AddOutputGrip(Owner.Params.Output[i].Attributes.OutputGrip.Y);
+				}
+			}
+			capsule.Render(graphics, impliedStyle);
+			if (IsIconMode(Owner.IconDisplayMode))
+			{
+				if (drawComponentBaseBox)
+				{
+					capsule.Render(graphics, impliedStyle);
+				}
+				if (drawComponentNameBox && Owner.Icon_24x24 != null)
+				{
+					if (Owner.Locked)
+					{
+						capsule.RenderEngine.RenderIcon(graphics, Owner.Icon_24x24_Locked, base.m_innerBounds);
+					}
+					else
+					{
+						capsule.RenderEngine.RenderIcon(graphics, Owner.Icon_24x24, base.m_innerBounds);
+					}
+				}
+			}
+			else
+			{
+				if (drawComponentBaseBox)
+				{
+					capsule.Render(graphics, impliedStyle);
+				}
+				if (drawComponentNameBox)
+				{
+					// The nickname is drawn on a black text capsule inside the inner bounds. It is
+					// disposed right after use.
+					GH_Capsule gH_Capsule2 = GH_Capsule.CreateTextCapsule(base.m_innerBounds, base.m_innerBounds, GH_Palette.Black, Owner.NickName, GH_FontServer.LargeAdjusted, GH_Orientation.vertical_center, 3, 6);
+					gH_Capsule2.Render(graphics, Selected, Owner.Locked, false);
+					gH_Capsule2.Dispose();
+				}
+			}
+			// Boundary dots appear only for task-capable owners: two when tasks are on, one when
+			// they are off.
+			if (drawComponentBaseBox)
+			{
+				IGH_TaskCapableComponent iGH_TaskCapableComponent = Owner as IGH_TaskCapableComponent;
+				if (iGH_TaskCapableComponent != null)
+				{
+					if (iGH_TaskCapableComponent.UseTasks)
+					{
+						capsule.RenderEngine.RenderBoundaryDots(graphics, 2, impliedStyle);
+					}
+					else
+					{
+						capsule.RenderEngine.RenderBoundaryDots(graphics, 1, impliedStyle);
+					}
+				}
+			}
+			// The obsolete overlay needs all four conditions, including Control drawing mode.
+			if (drawComponentNameBox && Owner.Obsolete && CentralSettings.CanvasObsoleteTags && canvas.DrawingMode == GH_CanvasMode.Control)
+			{
+				GH_GraphicsUtil.RenderObjectOverlay(graphics, Owner, base.m_innerBounds);
+			}
+			if (drawParameterNames)
+			{
+				RenderComponentParameters(canvas, graphics, Owner, impliedStyle);
+			}
+			if (drawZuiElements)
+			{
+				base.RenderVariableParameterUI(canvas, graphics);
+			}
+			// The capsule is disposed only after every step that draws with it has run.
+			capsule.Dispose();
+		}
+	}
+}
