@@ -18,7 +18,6 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Display;
 using Rhino.DocObjects;
-using Rhino.Collections;
 
 namespace Welredex.Data
 {

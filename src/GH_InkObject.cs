@@ -19,7 +19,6 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Display;
 using Rhino.DocObjects;
-using Rhino.Collections;
 
 using Welredex.Data.Params;
 

@@ -7,13 +7,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel.Data;
-using Welredex.Data.Params.ValueLists.Attributes;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Welredex.Data.GUI;
 using Grasshopper.Kernel.Expressions;
 using Grasshopper.Kernel.Attributes;
-using Grasshopper.Kernel.Parameters.Hints;
 using System.Drawing;
 namespace Welredex.Data.Components
 {
@@ -90,6 +88,8 @@ namespace Welredex.Data.Components
         protected override void BeforeSolveInstance()
         {
             m_valid = true;
+            // Keys without data are gathered over the whole solution and reported once after it.
+            no_data_received = new List<string>();
             for (int i = 1; i < Params.Input.Count; i++)
             {
 
@@ -138,10 +138,6 @@ namespace Welredex.Data.Components
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Reset on every iteration, so the warning in AfterSolveInstance only reports the keys
-            // from the last iteration.
-            no_data_received = new List<string>();
-
             if (m_valid)
             {
 

@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel.Data;
-using Welredex.Data.Params.ValueLists.Attributes;
-using Welredex.Data.Params.ValueLists;
 using System.Drawing;
 using Grasshopper;
 using Grasshopper.Kernel.Types;
@@ -161,9 +159,7 @@ namespace Welredex.Data.Components
                 }
                 else
                 {
-                    // A missing key is still written to the copy, holding an empty wrapper, while
-                    // the remark says it was not added; the remark and the code differ here.
-                    ob.MemberDict[key] = new GH_ObjectWrapper();
+                    // A missing key is neither changed nor added; the remark reports it.
                     if (!nonexistingkeys.Contains(key))
                     {
                         nonexistingkeys.Add(key);

@@ -7,7 +7,6 @@ using Rhino.Geometry;
 using Grasshopper.Kernel;
 using Welredex.Data.GUI;
 using Welredex.Data.Params;
-using Welredex.Data.GUI.FileBrowser;
 using Rhino;
 using Ookii.Dialogs.WinForms;
 

@@ -12,7 +12,6 @@ using GH_IO.Serialization;
 using Rhino.Geometry;
 using Rhino.DocObjects;
 using Rhino;
-using Rhino.Input.Custom;
 using GH_Serialization = GH_IO.Serialization;
 
 using Welredex.Data.Params;

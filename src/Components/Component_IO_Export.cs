@@ -20,7 +20,6 @@ using Rhino.DocObjects;
 using System.Drawing;
 using Welredex.Data.Utilities;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Diagnostics;
 using System.IO;
 

@@ -22,7 +22,6 @@ using System.Drawing;
 using Welredex.Data.Utilities;
 
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Diagnostics;
 using System.IO;
 

@@ -20,7 +20,6 @@ using Rhino.DocObjects;
 using System.Drawing;
 using System.Collections.Specialized;
 using Welredex.Data.Utilities;
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Welredex.Data.Components
 {

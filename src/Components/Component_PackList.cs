@@ -6,7 +6,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Welredex.Data.Params;
 using Welredex.Data.GUI;
-using static Welredex.Data.Components.Constants;
+using static Welredex.Data.Constants;
 
 namespace Welredex.Data.Components
 {

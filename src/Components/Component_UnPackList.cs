@@ -1,13 +1,9 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Parameters.Hints;
 using Grasshopper.Kernel.Types;
-using Welredex.Data.Attributes;
 using Welredex.Data.Components;
 using Welredex.Data.GUI;
 using Welredex.Data.Params;
-using Welredex.Data.Params.ValueLists;
-using Welredex.Data.Params.ValueLists.Attributes;
 using Welredex.Data.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,8 +13,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Rhino;
 using Ookii.Dialogs.WinForms;
-using Welredex.Data.GUI.SwitchButton;
-using Welredex.Data.Params.Menu;
 
 namespace Welredex.Data.Components
 {

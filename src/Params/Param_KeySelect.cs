@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using GH_IO.Serialization;
-using Grasshopper.Kernel.Special;
 using Welredex.Data;
 using Point = System.Drawing.Point;
 

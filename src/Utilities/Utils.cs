@@ -9,7 +9,6 @@ using System.Linq;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.GUI.Canvas;
 using System.Windows.Forms;
-using Grasshopper.Rhinoceros.Model;
 using Rhino.Geometry;
 
 namespace Welredex.Data.Utilities

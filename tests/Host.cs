@@ -1,0 +1,45 @@
+// What the host does in the tests: a document, params with data set by hand, wires.
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
+using Welredex.Data;
+using Welredex.Data.Params;
+
+static class Host
+{
+    public static GH_Document Doc(params IGH_DocumentObject[] objects)
+    {
+        var doc = new GH_Document();
+        foreach (var obj in objects) doc.AddObject(obj, false);
+        return doc;
+    }
+
+    public static Param_Number Num(params object[] values) { var p = new Param_Number(); p.SetPersistentData(values); return p; }
+    public static Param_String Text(params object[] values) { var p = new Param_String(); p.SetPersistentData(values); return p; }
+    public static Param_Boolean Bool(params object[] values) { var p = new Param_Boolean(); p.SetPersistentData(values); return p; }
+    public static Param_GenericObject Gen(params object[] values) { var p = new Param_GenericObject(); p.SetPersistentData(values); return p; }
+    public static Param_InkObject Inks(params InkObject[] values) { var p = new Param_InkObject(); p.SetPersistentData(values.Select(v => (object)new GH_InkObject(v)).ToArray()); return p; }
+
+    /// <summary>An inkObject from key/value pairs; geometric values are Visible and Bakable.</summary>
+    public static InkObject Ink(params object[] pairs)
+    {
+        var ink = new InkObject(new Dictionary<string, IGH_Goo>(), "test");
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            var key = (string)pairs[i];
+            var goo = GH_Convert.ToGoo(pairs[i + 1]) ?? new GH_ObjectWrapper();
+            ink.MemberDict[key] = goo;
+            if (goo is IGH_GeometricGoo) { ink.Visibility[key] = true; ink.Bakability[key] = true; }
+        }
+        return ink;
+    }
+
+    public static void Wire(IGH_Param source, IGH_Param target) => target.AddSource(source);
+
+    public static List<object> Items(IGH_Param param) => param.VolatileData.AllGoo.Cast<object>().ToList();
+    public static List<InkObject> InkItems(IGH_Param param) => param.VolatileData.AllGoo.Cast<GH_InkObject>().Select(g => g.Value).ToList();
+
+    public static string[] Messages(GH_ActiveObject obj, GH_RuntimeMessageLevel level) => obj.RuntimeMessages(level).ToArray();
+}
