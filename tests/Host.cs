@@ -43,3 +43,49 @@ static class Host
 
     public static string[] Messages(GH_ActiveObject obj, GH_RuntimeMessageLevel level) => obj.RuntimeMessages(level).ToArray();
 }
+
+static class HostIO
+{
+    /// <summary>Writes the object into an archive, to bytes and back, and reads it into a new object.</summary>
+    public static T RoundTrip<T>(T obj, T fresh) where T : GH_IO.GH_ISerializable
+    {
+        var archive = new GH_IO.Serialization.GH_Archive();
+        archive.AppendObject(obj, "object");
+        var read = new GH_IO.Serialization.GH_Archive();
+        Xunit.Assert.True(read.Deserialize_Binary(archive.Serialize_Binary()));
+        Xunit.Assert.True(read.ExtractObject(fresh, "object"));
+        return fresh;
+    }
+
+    /// <summary>The object's context menu as the host builds it.</summary>
+    public static System.Windows.Forms.ToolStripItem[] Menu(IGH_DocumentObject obj)
+    {
+        var menu = new System.Windows.Forms.ContextMenuStrip();
+        obj.AppendMenuItems(menu);
+        return menu.Items.Cast<System.Windows.Forms.ToolStripItem>().ToArray();
+    }
+
+    public static System.Windows.Forms.ToolStripMenuItem MenuItem(IGH_DocumentObject obj, string text) =>
+        Menu(obj).OfType<System.Windows.Forms.ToolStripMenuItem>().First(i => i.Text == text);
+
+    /// <summary>The text box under a menu item, as the settings of Export and Import use it.</summary>
+    public static Grasshopper.GUI.GH_MenuTextBox TextItem(IGH_DocumentObject obj, string text) =>
+        (Grasshopper.GUI.GH_MenuTextBox)MenuItem(obj, text).DropDownItems[0];
+
+    public static string TempDir()
+    {
+        var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>What the shell stand-in (stubs/explorer) was asked to open while the action ran.</summary>
+    public static string Explorer(System.Action action)
+    {
+        var log = System.IO.Path.GetTempFileName();
+        System.Environment.SetEnvironmentVariable("EXPLORER_LOG", log);
+        action();
+        for (int i = 0; i < 100 && new System.IO.FileInfo(log).Length == 0; i++) System.Threading.Thread.Sleep(50);
+        return System.IO.File.ReadAllText(log).Trim();
+    }
+}

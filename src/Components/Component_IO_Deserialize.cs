@@ -68,8 +68,7 @@ namespace Welredex.Data.Components
             DA.GetData(0, ref save_name);
 
             // The inputs are stored in fields so the right-click "open location" menu can use them
-            // later, and they are stored before the extension is added.
-            this.save_name = save_name;
+            // later; the name is stored once the extension is added.
 
             string save_folder = "";
             DA.GetData(1, ref save_folder);
@@ -83,6 +82,7 @@ namespace Welredex.Data.Components
                 // Constants.fileExtension, while a name already ending with it is left unchanged.
                 save_name += Constants.fileExtension; // add file extension
             }
+            this.save_name = save_name;
             string save_path = Path.Combine(save_folder, save_name);
 
             // check destination folder
@@ -126,8 +126,7 @@ namespace Welredex.Data.Components
         {
             // Does nothing until a solve has stored both fields.
             if (save_folder == null || save_name == null) { return; }
-            // save_name here lacks any added extension, so File.Exists can fail and Explorer opens
-            // the folder instead.
+            // When the file is missing, Explorer opens the folder instead.
             string full_path = Path.Combine(save_folder, save_name);
 
             if (System.IO.File.Exists(full_path))

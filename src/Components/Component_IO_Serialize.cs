@@ -69,7 +69,7 @@ namespace Welredex.Data.Components
 
             string save_name = "";
             DA.GetData(1, ref save_name);
-            // The raw inputs are kept for the menu, before the trailing slash and extension are
+            // The raw inputs are kept for the menu; the name is kept again once the extension is
             // added.
             this.save_name = save_name; // for right-click menu
 
@@ -111,6 +111,7 @@ namespace Welredex.Data.Components
                 {
                     save_name += Constants.fileExtension; // add file extension
                 }
+                this.save_name = save_name; // for right-click menu
 
 
                 // Serialize
@@ -144,8 +145,8 @@ namespace Welredex.Data.Components
         // Menu Event: OPEN FILE EXPLORER
         private void Menu_OpenFileLocation(object sender, EventArgs e)
         {
-            // Does nothing until a solve has stored both fields; the stored name has no added
-            // extension, so a missing match opens just the folder.
+            // Does nothing until a solve has stored both fields; when the file is missing, just
+            // the folder is opened.
             if (save_folder == null || save_name == null) { return; }
             string full_path = Path.Combine(save_folder, save_name);
 

@@ -133,9 +133,9 @@ namespace Welredex.Data.Utilities
             {
 
                 // Splits on the delimiter only where an even number of quotes follows, so
-                // delimiters inside quoted fields are kept. The delimiter is placed into the
-                // pattern unescaped, so a regex metacharacter is read as pattern syntax.
-                Regex CSVParser = new Regex(delimiterCharacter + "(?=(?:[^\"]*\"[^\"]*\")*(?![^\"]*\"))");
+                // delimiters inside quoted fields are kept. The delimiter is escaped, so a regex
+                // metacharacter such as | is matched as itself.
+                Regex CSVParser = new Regex(Regex.Escape(delimiterCharacter) + "(?=(?:[^\"]*\"[^\"]*\")*(?![^\"]*\"))");
 
                 using (StreamReader sr = new StreamReader(filePath))
                 {
