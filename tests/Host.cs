@@ -7,6 +7,8 @@ using Grasshopper.Kernel.Types;
 using Welredex.Data;
 using Welredex.Data.Params;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 static class Host
 {
     public static GH_Document Doc(params IGH_DocumentObject[] objects)

@@ -371,7 +371,7 @@ namespace Grasshopper.Kernel
         public void BakeObjects(System.Collections.IEnumerable data, Rhino.DocObjects.ObjectAttributes att, Rhino.RhinoDoc doc)
         {
             foreach (var item in data.OfType<IGH_BakeAwareData>())
-                if (item.BakeGeometry(doc, att ?? new Rhino.DocObjects.ObjectAttributes(), out Guid id)) BakedIds.Add(id);
+                if (item.BakeGeometry(doc, att ?? new Rhino.DocObjects.ObjectAttributes(), out Guid id) && id != Guid.Empty) BakedIds.Add(id);
         }
     }
 }
