@@ -222,6 +222,11 @@ namespace Welredex.Data.Components
         #endregion
 
 
+        public override void CreateAttributes()
+        {
+            m_attributes = new KeyChangeComponentAttributes(this);
+        }
+
         protected override string HtmlHelp_Source()
         {
             return new Welredex_HtmlFormatter(this, Name, Description, null, Constants.website).HtmlFormat();

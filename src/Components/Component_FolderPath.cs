@@ -148,8 +148,9 @@ namespace Welredex.Data.Components
 
             if (Directory.Exists(directory_string))
             {
-                string cmdDir = directory_string.EndsWith("\\") ? directory_string : directory_string + "\\";
-                // Builds the Explorer argument string, e.g. /open, "C:\data\"; the quotes keep
+                // A trailing backslash would escape the closing quote, so it is left off.
+                string cmdDir = directory_string.TrimEnd('\\');
+                // Builds the Explorer argument string, e.g. /open, "C:\data"; the quotes keep
                 // paths with spaces together as one argument.
                 string cmdNavigate = "/open, " + "\"" + cmdDir + "\"";
                 System.Diagnostics.Process.Start("explorer.exe", cmdNavigate);

@@ -53,9 +53,9 @@ namespace Grasshopper.GUI.HTML
             return sb.Append("</body></html>").ToString();
         }
 
-        /// <summary>Escapes the characters that HTML reserves.</summary>
+        /// <summary>Writes characters outside ASCII as numeric character codes; markup passes as it is.</summary>
         public static string ReplaceSpecialCharCodes(string text) =>
-            (text ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+            string.Concat((text ?? "").Select(c => c > 127 ? "&#" + (int)c + ";" : c.ToString()));
     }
 }
 
