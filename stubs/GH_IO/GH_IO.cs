@@ -48,7 +48,6 @@ namespace GH_IO.Serialization
         GH_IReader FindChunk(string name);
         GH_IReader FindChunk(string name, int index);
         List<GH_Item> Items { get; }
-        int ChunkCount { get; }
     }
 
     /// <summary>A named chunk: items and child chunks. It is both the writer and the reader.</summary>
@@ -61,7 +60,6 @@ namespace GH_IO.Serialization
 
         public GH_Chunk(string name, int index = -1) { Name = name; Index = index; }
         public List<GH_Item> Items => m_items;
-        public int ChunkCount => m_chunks.Count;
 
         void Set(string name, GH_Types type, object value)
         {

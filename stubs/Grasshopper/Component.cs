@@ -30,9 +30,6 @@ namespace Grasshopper.Kernel
 
     public class GH_ParamServerEventArgs : EventArgs
     {
-        public GH_ParamServerEventArgs(GH_ParameterSide side, IGH_Param parameter) { ParameterSide = side; Parameter = parameter; }
-        public GH_ParameterSide ParameterSide { get; }
-        public IGH_Param Parameter { get; }
     }
 
     public class GH_ComponentParamServer : IEnumerable<IGH_Param>
@@ -49,8 +46,6 @@ namespace Grasshopper.Kernel
         public bool UnregisterInputParameter(IGH_Param param) => Input.Remove(param);
         public bool UnregisterOutputParameter(IGH_Param param) => Output.Remove(param);
         public void OnParametersChanged() => m_owner.Attributes?.ExpireLayout();
-        /// <summary>Raised by the host when a parameter is changed by the user (renamed, added).</summary>
-        public void OnParameterChanged(GH_ParamServerEventArgs e) => ParameterChanged?.Invoke(this, e);
 
         public IEnumerator<IGH_Param> GetEnumerator() => Input.Concat(Output).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -13,7 +13,6 @@ namespace Grasshopper.Kernel.Data
     {
         readonly int[] m_indices;
         public GH_Path(params int[] indices) { m_indices = indices.Length == 0 ? new[] { 0 } : (int[])indices.Clone(); }
-        public int[] Indices => (int[])m_indices.Clone();
         public GH_Path AppendElement(int index) => new GH_Path(m_indices.Concat(new[] { index }).ToArray());
         public int CompareTo(GH_Path other)
         {

@@ -57,11 +57,6 @@ namespace Rhino.Geometry
         {
             var t = Identity; t.M03 = v.X; t.M13 = v.Y; t.M23 = v.Z; return t;
         }
-        public static Transform Scale(Point3d anchor, double f)
-        {
-            var t = Identity; t.M00 = t.M11 = t.M22 = f;
-            t.M03 = anchor.X * (1 - f); t.M13 = anchor.Y * (1 - f); t.M23 = anchor.Z * (1 - f); return t;
-        }
         public static Point3d operator *(Transform t, Point3d p) => new Point3d(
             t.M00 * p.X + t.M01 * p.Y + t.M02 * p.Z + t.M03,
             t.M10 * p.X + t.M11 * p.Y + t.M12 * p.Z + t.M13,
@@ -105,7 +100,6 @@ namespace Rhino.DocObjects
         readonly NameValueCollection m_strings = new NameValueCollection();
         readonly List<int> m_groups = new List<int>();
         public bool SetUserString(string key, string value) { m_strings[key] = value; return true; }
-        public string GetUserString(string key) => m_strings[key];
         public NameValueCollection GetUserStrings() => new NameValueCollection(m_strings);
         public void AddToGroup(int index) { if (!m_groups.Contains(index)) m_groups.Add(index); }
         public int[] GetGroupList() => m_groups.Count == 0 ? null : m_groups.ToArray();
