@@ -53,7 +53,6 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
@@ -135,7 +134,6 @@ namespace Grasshopper.Kernel
             var walked = Params.Input.Where(p => p.Access != GH_ParamAccess.tree).ToList();
             int branches = walked.Count == 0 ? 1 : Math.Max(1, walked.Max(p => p.VolatileData.PathCount));
             var pathSource = walked.OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault();
-            int iteration = 0;
             for (int b = 0; b < branches; b++)
             {
                 var items = walked.Where(p => p.Access == GH_ParamAccess.item).ToList();
@@ -147,7 +145,7 @@ namespace Grasshopper.Kernel
                 }
                 GH_Path path = pathSource != null && pathSource.VolatileData.PathCount > b ? pathSource.VolatileData.Paths[b] : new GH_Path(b);
                 for (int i = 0; i < count; i++)
-                    SolveInstance(new GH_DataAccess(this, b, i, path, iteration++));
+                    SolveInstance(new GH_DataAccess(this, b, i, path));
             }
         }
 
@@ -186,7 +184,6 @@ namespace Grasshopper.Kernel
         {
             readonly GH_Component m_owner;
             internal GH_InputParamManager(GH_Component owner) { m_owner = owner; }
-            public IGH_Param this[int index] => m_owner.Params.Input[index];
             public int AddParameter(IGH_Param param) { m_owner.Params.RegisterInputParam(param); return m_owner.Params.Input.Count - 1; }
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
             {
@@ -230,13 +227,11 @@ namespace Grasshopper.Kernel
         readonly GH_Path m_path, m_listPath;
 
         /// <summary>Lists set while items are walked go to a branch of their own per item.</summary>
-        public GH_DataAccess(GH_Component component, int branch, int item, GH_Path path, int iteration)
+        public GH_DataAccess(GH_Component component, int branch, int item, GH_Path path)
         {
-            m_component = component; m_branch = branch; m_item = item; m_path = path; Iteration = iteration;
+            m_component = component; m_branch = branch; m_item = item; m_path = path;
             m_listPath = component.Params.Input.Any(p => p.Access == GH_ParamAccess.item) ? path.AppendElement(item) : path;
         }
-
-        public int Iteration { get; }
 
         IList Branch(int index)
         {

@@ -166,7 +166,6 @@ namespace Grasshopper.Kernel
         RectangleF Bounds { get; set; }
         PointF Pivot { get; set; }
         IGH_Attributes Parent { get; set; }
-        IGH_DocumentObject DocObject { get; }
         bool Selected { get; set; }
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
@@ -181,7 +180,6 @@ namespace Grasshopper.Kernel
         bool m_layoutExpired = true;
         protected GH_Attributes(T owner) { Owner = owner; }
         public T Owner { get; }
-        public IGH_DocumentObject DocObject => Owner;
         public RectangleF Bounds { get; set; }
         public PointF Pivot { get; set; } = new PointF(100, 100);
         public IGH_Attributes Parent { get; set; }

@@ -14,7 +14,6 @@ namespace Rhino.Geometry
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
-        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
     }
 
