@@ -28,6 +28,10 @@ public class ExpressionTests
         var (doc, text, data) = Wired(evaluate, "w * 2 + 1", Ink("w", 3), Ink("w", 4.5));
         Assert.Equal(new[] { "7", "10" }, Items(evaluate.Params.Output[0]).Select(v => v.ToString()));
 
+        text.SetPersistentData("sqrt(w ^ 2 + 16)");
+        doc.NewSolution(false);
+        Assert.Equal(new[] { "5", "6.02079728939615" }, Items(evaluate.Params.Output[0]).Select(v => v.ToString()));
+
         data.SetPersistentData(new GH_InkObject(Ink("name", "bolt")));
         text.SetPersistentData("name = \"bolt\" And Not (name = \"nut\")");
         doc.NewSolution(false);

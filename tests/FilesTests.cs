@@ -114,6 +114,8 @@ public class FilesTests
         var dir = TempDir();
         var hidden = Bolt;
         hidden.Visibility["p"] = false;
+        var plane = new Plane(new Point3d(1, 2, 3), new Vector3d(0, 1, 0), new Vector3d(0, 0, 1));
+        hidden.MemberDict["pl"] = new GH_Plane(plane);
         var data = Inks(hidden, Nut);
         var serialize = new Component_IO_Serialize();
         var deserialize = new Component_IO_Deserialize();
@@ -131,8 +133,9 @@ public class FilesTests
 
         Assert.True(File.Exists(Path.Combine(dir, "data.iObj")));
         var read = InkItems(deserialize.Params.Output[0]);
-        Assert.Equal(new[] { Bolt.ToString(), Nut.ToString() }, read.Select(i => i.ToString()));
-        Assert.Equal(new[] { "bolt", "1.5", "2", "True", "{1, 2, 3}" }, read[0].MemberDict.Values.Select(v => v.ToString()));
+        Assert.Equal(new[] { hidden.ToString(), Nut.ToString() }, read.Select(i => i.ToString()));
+        Assert.Equal(new[] { "bolt", "1.5", "2", "True", "{1, 2, 3}" }, read[0].MemberDict.Values.Take(5).Select(v => v.ToString()));
+        Assert.Equal(plane, ((GH_Plane)read[0].MemberDict["pl"]).Value);
         Assert.False(read[0].Visibility["p"]);
         Assert.True(read[0].Bakability["p"]);
 

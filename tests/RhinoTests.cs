@@ -37,11 +37,16 @@ public class RhinoTests
     [Fact]
     public void Bake_adds_bakable_geometry_with_the_data_as_user_strings_grouped()
     {
-        var (doc, bake, data, go) = Baker(Bolt());
+        var plane = new Plane(new Point3d(1, 2, 3), new Vector3d(0, 1, 0), new Vector3d(0, 0, 1));
+        var bolt = Bolt();
+        bolt.MemberDict["pl"] = new GH_Plane(plane);
+        bolt.Visibility["pl"] = bolt.Bakability["pl"] = true;
+        var (doc, bake, data, go) = Baker(bolt);
         doc.NewSolution(true);
         var objects = RhinoDoc.ActiveDoc.Objects.ToList();
-        Assert.Equal(2, objects.Count);
-        foreach (var (obj, key) in objects.Zip(new[] { "p1", "p2" }, (o, k) => (o, k)))
+        Assert.Equal(3, objects.Count);
+        Assert.Equal(plane, objects[2].Geometry);
+        foreach (var (obj, key) in objects.Zip(new[] { "p1", "p2", "pl" }, (o, k) => (o, k)))
         {
             var strings = obj.Attributes.GetUserStrings();
             Assert.Equal("bolt", strings["name"]);

@@ -1,4 +1,5 @@
 using System;
+using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 
 namespace Welredex.Data.Params
@@ -9,5 +10,8 @@ namespace Welredex.Data.Params
     public class ExpressionParameter : Param_String
     {
         public override Guid ComponentGuid => new Guid("6a2e9d47-31c8-4b7e-8f05-d2c4a9b1e376");
+
+        /// <summary>Only created by Evaluate and Dispatch as their input, so not in the toolbar.</summary>
+        public override GH_Exposure Exposure => GH_Exposure.hidden;
     }
 }

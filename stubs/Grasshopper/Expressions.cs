@@ -119,7 +119,7 @@ namespace Grasshopper.Kernel.Expressions
         {
             if (symbols == null || symbols.Any(s => s.m_class == GH_ParserTokenClass.Variable && !m_variables.ContainsKey(s.m_token)))
                 return new GH_Variant();
-            var expression = new NCalc.Expression(ToNCalc(symbols));
+            var expression = new NCalc.Expression(ToNCalc(symbols), NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
             foreach (var v in m_variables) expression.Parameters[v.Key] = v.Value;
             return GH_Variant.FromObject(expression.Evaluate()) ?? new GH_Variant();
         }
@@ -135,7 +135,7 @@ namespace Grasshopper.Kernel.Expressions
                         sb.Append("'" + s.m_token.Substring(1, s.m_token.Length - 2).Replace("\"\"", "\"").Replace("\\", "\\\\").Replace("'", "\\'") + "'");
                         break;
                     case GH_ParserTokenClass.Variable: sb.Append("[" + s.m_token + "]"); break;
-                    case GH_ParserTokenClass.Operator: sb.Append(s.m_token == "<>" ? "!=" : s.m_token); break;
+                    case GH_ParserTokenClass.Operator: sb.Append(s.m_token == "<>" ? "!=" : s.m_token == "^" ? "**" : s.m_token); break;
                     default: sb.Append(s.m_token); break;
                 }
                 sb.Append(' ');

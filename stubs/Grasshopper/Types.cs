@@ -256,7 +256,7 @@ namespace Grasshopper.Kernel.Types
         }
     }
 
-    public class GH_Plane : GH_GeometricGoo<Plane>, IGH_PreviewData
+    public class GH_Plane : GH_GeometricGoo<Plane>, IGH_PreviewData, IGH_BakeAwareData
     {
         public GH_Plane() { m_value = Plane.WorldXY; }
         public GH_Plane(Plane value) : base(value) { }
@@ -276,6 +276,26 @@ namespace Grasshopper.Kernel.Types
         }
         public void DrawViewportWires(GH_PreviewWireArgs args) => args.Pipeline.DrawPoint(Value.Origin, args.Color);
         public void DrawViewportMeshes(GH_PreviewMeshArgs args) { }
+        public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid)
+        {
+            obj_guid = doc.Objects.Add(Value, att);
+            return obj_guid != Guid.Empty;
+        }
+        public override bool Write(GH_IWriter writer)
+        {
+            var p = Value;
+            writer.SetDouble("ox", p.Origin.X); writer.SetDouble("oy", p.Origin.Y); writer.SetDouble("oz", p.Origin.Z);
+            writer.SetDouble("xx", p.XAxis.X); writer.SetDouble("xy", p.XAxis.Y); writer.SetDouble("xz", p.XAxis.Z);
+            writer.SetDouble("yx", p.YAxis.X); writer.SetDouble("yy", p.YAxis.Y); writer.SetDouble("yz", p.YAxis.Z);
+            return true;
+        }
+        public override bool Read(GH_IReader reader)
+        {
+            Value = new Plane(new Point3d(reader.GetDouble("ox"), reader.GetDouble("oy"), reader.GetDouble("oz")),
+                new Vector3d(reader.GetDouble("xx"), reader.GetDouble("xy"), reader.GetDouble("xz")),
+                new Vector3d(reader.GetDouble("yx"), reader.GetDouble("yy"), reader.GetDouble("yz")));
+            return true;
+        }
     }
 
     /// <summary>A group of geometric goo that previews, bakes and transforms its members.</summary>
