@@ -157,15 +157,13 @@ namespace Welredex.Data
         #region IGH_BakeAwareElement implementation
 
         /// <summary>
-        /// The passed attributes are not used; fresh default attributes are handed to the geometry
-        /// group instead.
+        /// The passed attributes are handed to the geometry group.
         /// </summary>
         public bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid)
         {
             obj_guid = new Guid();
             var geoGroup = Value.GetGeometryGroup_Visible();
-            var myatt = new ObjectAttributes();
-            return geoGroup.BakeGeometry(doc, myatt, ref obj_guid);
+            return geoGroup.BakeGeometry(doc, att, ref obj_guid);
         }
         #endregion
 

@@ -134,9 +134,10 @@ namespace Welredex.Data
 
                 att_key.SetUserString(keyValPair.Key,Constants.tagThisRhinoGeometry);
 
-                // A member that does not implement IGH_BakeAwareData gives null here, and the call
-                // throws.
+                // A member that does not implement IGH_BakeAwareData gives null here; it is not
+                // baked, and the others still are.
                 var bakeObj = keyValPair.Value as IGH_BakeAwareData;
+                if (bakeObj == null) { result = false; continue; }
                 if (!bakeObj.BakeGeometry(doc, att_key, out obj_guid)) result = false;
                 groupGuids.Add(obj_guid);
             }

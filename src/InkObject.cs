@@ -424,6 +424,8 @@ namespace Welredex.Data
             {
                 MemberDict.Add(key, new GH_ObjectWrapper(value));
             }
+            Visibility[key] = visible;
+            Bakability[key] = bakable;
         }
 
         /// <summary>

@@ -61,6 +61,7 @@ public class DataJobsTests
     public void Deconstruct_gives_one_sorted_output_per_key()
     {
         var inks = Inks(Ink("a", 1, "b", "x"), Ink("a", 2, "c", true));
+        inks.PersistentData.Append(null, new GH_Path(0));
         var d = new Component_Base_Deconstruct();
         var doc = Doc(inks, d);
         Wire(inks, d.Params.Input[0]);
@@ -68,9 +69,10 @@ public class DataJobsTests
 
         Assert.Equal(new[] { "a", "b", "c" }, d.Params.Output.Select(p => p.NickName));
         string[] Values(int i) => Items(d.Params.Output[i]).Select(v => v?.ToString()).ToArray();
-        Assert.Equal(new[] { "1", "2" }, Values(0));
-        Assert.Equal(new[] { "x", null }, Values(1));
-        Assert.Equal(new[] { null, "True" }, Values(2));
+        Assert.Equal(new[] { "1", "2", null }, Values(0));
+        Assert.Equal(new[] { "x", null, null }, Values(1));
+        Assert.Equal(new[] { null, "True", null }, Values(2));
+        Assert.Empty(Messages(d, GH_RuntimeMessageLevel.Error));
         Assert.Contains("different structures", Messages(d, GH_RuntimeMessageLevel.Warning).Single());
     }
 
@@ -95,6 +97,12 @@ public class DataJobsTests
         doc.NewSolution(true);
         Assert.Null(((GH_ObjectWrapper)InkItems(add.Params.Output[0])[0].MemberDict["key_1"]).Value);
         Assert.Contains("(key_1)", Messages(add, GH_RuntimeMessageLevel.Warning).Single());
+
+        // A null inkObject gets no keys and gives no output; the others still do.
+        inks.PersistentData.get_DataList(0).Insert(0, null);
+        doc.NewSolution(true);
+        Assert.Equal(new int?[] { 1, 2 }, InkItems(add.Params.Output[0]).Select(i => i.TryGetInteger("a")));
+        Assert.Empty(Messages(add, GH_RuntimeMessageLevel.Error));
 
         add.Params.Input[1].NickName = "a";
         doc.NewSolution(true);
@@ -188,6 +196,14 @@ public class DataJobsTests
         doc.NewSolution(true);
         Assert.Equal("inkList (3 items)", Items(pack.Params.Output[0]).Single().ToString());
         Assert.Equal(new[] { "1", "x", "{1, 2, 3}" }, Items(unpack.Params.Output[0]).Select(v => v.ToString()));
+
+        // An item that is not an inkList unpacks to nothing; the conversion error is the only one.
+        var other = Gen(5);
+        doc.AddObject(other, false);
+        Wire(other, unpack.Params.Input[0]);
+        doc.NewSolution(true);
+        Assert.Equal(new[] { "1", "x", "{1, 2, 3}" }, Items(unpack.Params.Output[0]).Select(v => v.ToString()));
+        Assert.StartsWith("Data conversion failed", Messages(unpack, GH_RuntimeMessageLevel.Error).Single());
     }
 
     [Fact]
@@ -206,6 +222,12 @@ public class DataJobsTests
         key.NickName = "w";
         Assert.Equal(new[] { "1", "2", "3" }, Items(sort.Params.Output[0]).Select(v => v.ToString()));
         Assert.Equal(new[] { "a", "b", "c" }, InkItems(sort.Params.Output[1]).Select(i => i.TryGetString("name")));
+
+        // New records without the chosen key: reported, not thrown.
+        inks.SetPersistentData(new GH_InkObject(Ink("v", 1)));
+        doc.NewSolution(false);
+        Assert.Contains("not numerical for key \"w\"", Messages(sort, GH_RuntimeMessageLevel.Error).Single());
+        Assert.Empty(Items(sort.Params.Output[1]));
     }
 
     [Fact]

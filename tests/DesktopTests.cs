@@ -62,6 +62,12 @@ public class DesktopTests
         Directory.Delete(dir, true);
         doc.NewSolution(true);
         Assert.Equal("The chosen directory does not exist.", Messages(path, GH_RuntimeMessageLevel.Error).Single());
+
+        // The dialog opens in the saved definition's folder; cancelling it keeps the chosen path.
+        doc.FilePath = Path.Combine(TempDir(), "definition.gh");
+        Assert.Single(ClosingDialogs(() => MenuItem(path, "Select directory...").PerformClick(), "Cancel"));
+        Assert.Null(Output(path));
+        Assert.Equal("The chosen directory does not exist.", Messages(path, GH_RuntimeMessageLevel.Error).Single());
     }
 
     [Fact]
@@ -194,12 +200,16 @@ public class DesktopTests
         ink.AddString("name", "bolt");
         ink.AddBool("ok", true);
         ink.AddGeometry("p", new Point3d(1, 2, 3));
+        ink.AddGeometry("q", new Point3d(4, 5, 6), true, false);
         ink.AddInteger("n", 3);
         Assert.Equal(3, ink.TryGetInteger("n"));
         Assert.Equal(1.5, ink.TryGetDouble("w"));
         Assert.Equal("bolt", ink.TryGetString("name"));
         Assert.Equal(true, ink.TryGetBool("ok"));
         Assert.Equal(new Point3d(1, 2, 3), ((GH_ObjectWrapper)ink.TryGetGeometry("p")).Value);
+        Assert.True(ink.Visibility["q"]);
+        Assert.False(ink.Bakability["q"]);
+        Assert.False(ink.Visibility.ContainsKey("p"));
         Assert.Null(ink.TryGetInteger("w"));
         Assert.Null(ink.TryGetString("n"));
         Assert.Null(ink.TryGetBool("missing"));

@@ -56,6 +56,13 @@ public class ExpressionTests
         Assert.Equal(new int?[] { 3, 5 }, InkItems(dispatch.Params.Output[0]).Select(i => i.TryGetInteger("w")));
         Assert.Equal(new int?[] { 1 }, InkItems(dispatch.Params.Output[1]).Select(i => i.TryGetInteger("w")));
 
+        // A record whose expression gives no value goes to B, in its place among the false ones.
+        data.SetPersistentData(new GH_InkObject(Ink("w", 1)), new GH_InkObject(Ink("n", 2)), new GH_InkObject(Ink("w", 5)));
+        doc.NewSolution(false);
+        Assert.Equal(1, dispatch.Params.Output[1].VolatileData.PathCount);
+        Assert.Equal(new[] { "w", "n" }, InkItems(dispatch.Params.Output[1]).Select(i => i.MemberDict.Keys.Single()));
+        Assert.Equal(new int?[] { 5 }, InkItems(dispatch.Params.Output[0]).Select(i => i.TryGetInteger("w")));
+
         text.SetPersistentData("");
         doc.NewSolution(false);
         Assert.Empty(Items(dispatch.Params.Output[0]));

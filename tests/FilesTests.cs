@@ -61,6 +61,15 @@ public class FilesTests
         doc.NewSolution(false);
         Assert.Contains("<name>bolt</name>", File.ReadAllText(Path.Combine(dir, "a.xml")));
 
+        // Text with quotes is written as it is; only CSV doubles them.
+        var (quoteDoc, quoteExport, quoteName, quoteGo) = Exporter(dir, Ink("name", "say \"hi\""));
+        quoteName.SetPersistentData("q.json");
+        quoteDoc.NewSolution(true);
+        Assert.Contains("\"name\": \"say \\\"hi\\\"\"", File.ReadAllText(Path.Combine(dir, "q.json")));
+        quoteName.SetPersistentData("q.xml");
+        quoteDoc.NewSolution(false);
+        Assert.Contains("<name>say \"hi\"</name>", File.ReadAllText(Path.Combine(dir, "q.xml")));
+
         name.SetPersistentData("a.txt");
         doc.NewSolution(false);
         Assert.Contains("supported extensions", Messages(export, GH_RuntimeMessageLevel.Error).Single());
@@ -89,6 +98,18 @@ public class FilesTests
             Assert.Equal(new[] { "nut", "2.5", "3", "False", "{4, 5, 6}" }, read[1].MemberDict.Values.Select(v => v.ToString()));
         }
         Assert.Equal("The requested file could not be found.", Messages(Importer(dir, "none.csv"), GH_RuntimeMessageLevel.Error).Single());
+
+        // JSON numbers are read the same whatever the machine's culture.
+        File.WriteAllText(Path.Combine(dir, "n.json"), "[{\"w\": 2.5}]");
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var import = Importer(dir, "n.json");
+            TextItem(import, "Set decimal separator").Text = ".";
+            Assert.Equal(2.5, InkItems(import.Params.Output[0]).Single().TryGetDouble("w"));
+        }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -167,6 +188,10 @@ public class FilesTests
         var exportCopy = RoundTrip(export, new Component_IO_Export());
         Assert.Equal("|", TextItem(exportCopy, "Set delimiter character (csv)").Text);
         Assert.Equal(".", TextItem(exportCopy, "Set decimal separator").Text);
+        // Saved without its settings chunk, as by an older version: loads with the defaults.
+        var older = new Component_IO_Export();
+        Assert.True(older.Read(new GH_IO.Serialization.GH_Chunk("Export")));
+        Assert.Equal(";", TextItem(older, "Set delimiter character (csv)").Text);
 
         var import = new Component_IO_Import();
         TextItem(import, "Set delimiter character (csv)").Text = "|";

@@ -97,8 +97,8 @@ static class Dialogs
     static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control control) =>
         new[] { control }.Concat(control.Controls.Cast<System.Windows.Forms.Control>().SelectMany(All));
 
-    /// <summary>Runs the action and closes each dialog it opens as a user would: presses its OK button. Returns their titles.</summary>
-    public static List<string> ClosingDialogs(System.Action action)
+    /// <summary>Runs the action and closes each dialog it opens as a user would: presses its OK (or the named) button. Returns their titles.</summary>
+    public static List<string> ClosingDialogs(System.Action action, string button = "OK")
     {
         var titles = new List<string>();
         var timer = new System.Windows.Forms.Timer { Interval = 300 };
@@ -106,7 +106,7 @@ static class Dialogs
         {
             foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && f.Modal).ToList())
             {
-                var ok = All(form).OfType<System.Windows.Forms.Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "OK");
+                var ok = All(form).OfType<System.Windows.Forms.Button>().FirstOrDefault(b => b.Text.Replace("&", "") == button);
                 if (ok == null) continue;
                 titles.Add(form.Text);
                 ok.PerformClick();

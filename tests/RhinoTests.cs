@@ -41,8 +41,12 @@ public class RhinoTests
         var bolt = Bolt();
         bolt.MemberDict["pl"] = new GH_Plane(plane);
         bolt.Visibility["pl"] = bolt.Bakability["pl"] = true;
+        // A bakable member that cannot bake itself is left out; the others are still baked.
+        bolt.MemberDict["grp"] = new GH_GeometryGroup();
+        bolt.Bakability["grp"] = true;
         var (doc, bake, data, go) = Baker(bolt);
         doc.NewSolution(true);
+        Assert.Empty(Messages(bake, GH_RuntimeMessageLevel.Error));
         var objects = RhinoDoc.ActiveDoc.Objects.ToList();
         Assert.Equal(3, objects.Count);
         Assert.Equal(plane, objects[2].Geometry);
@@ -95,6 +99,7 @@ public class RhinoTests
         var rhino = RhinoDoc.ActiveDoc;
         var loose = new ObjectAttributes();
         loose.SetUserString("kind", "washer");
+        loose.SetUserString("at", "7,8,9");
         var looseId = rhino.Objects.AddPoint(new Point3d(7, 8, 9), loose);
 
         var reference = new Component_IO_Reference();
@@ -110,7 +115,8 @@ public class RhinoTests
         Assert.Equal(1.5, inks[0].TryGetDouble("w"));
         Assert.Equal("bolt", inks[0].TryGetString("name"));
         Assert.Equal("{4, 5, 6}", inks[0].MemberDict["p2"].ToString());
-        Assert.Equal(new[] { "kind", "rhinoObject" }, inks[1].MemberDict.Keys);
+        Assert.Equal(new[] { "kind", "at", "rhinoObject" }, inks[1].MemberDict.Keys);
+        Assert.Equal(new Point3d(7, 8, 9), ((GH_Point)inks[1].MemberDict["at"]).Value);
         Assert.Empty(Messages(reference, GH_RuntimeMessageLevel.Warning));
 
         rhino.Groups.Add(new[] { looseId });

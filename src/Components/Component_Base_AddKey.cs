@@ -151,6 +151,9 @@ namespace Welredex.Data.Components
                     // A duplicate is edited so the incoming object is left as it was.
                     duplicateData = in_ob.Value.Duplicate();
                 }
+                // Without an incoming object there is nothing to add keys to, so this item gives
+                // no output.
+                if (duplicateData == null) return;
 
                 for (int i = 1; i < Params.Input.Count; i++)
                 {

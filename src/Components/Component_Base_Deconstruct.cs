@@ -104,7 +104,11 @@ namespace Welredex.Data.Components
 					List<GH_InkObject> branch = trees.Branches[i];
 					for (int j = 0; j < branch.Count; j++)
 					{
-						if (branch[j].Value.MemberDict.ContainsKey(name))
+						// A null item, skipped when the keys were gathered, gives a null on every
+						// output.
+						if (branch[j] == null)
+							datalist.get_DataList(path).Add(null);
+						else if (branch[j].Value.MemberDict.ContainsKey(name))
 							datalist.get_DataList(path).Add(branch[j].Value.MemberDict[name]);
 						else
 						{

@@ -126,10 +126,9 @@ namespace Welredex.Data.Components
 
             FileExportDialog.SelectedPath = openDialogDir;
 
-            FileExportDialog.ShowDialog();
-            // Whatever SelectedPath holds after the dialog closes is stored directly, without
-            // checking whether the dialog was cancelled.
-            directory_string = FileExportDialog.SelectedPath;
+            // Only a confirmed folder is stored; a cancelled dialog keeps the current path.
+            if (FileExportDialog.ShowDialog() == DialogResult.OK)
+                directory_string = FileExportDialog.SelectedPath;
 
             if (directory_string != "") openDialogDir = openDialogDir.EndsWith("\\") ? openDialogDir : openDialogDir + "\\";
 

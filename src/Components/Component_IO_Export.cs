@@ -256,8 +256,9 @@ namespace Welredex.Data.Components
         public override bool Read(GH_IReader reader)
         {
             // Each item is checked before it is read, so a missing key keeps the field's default.
-            // A missing chunk would make custom_chunk null.
+            // A missing chunk keeps all the defaults.
             GH_IReader custom_chunk = reader.FindChunk("CustomData");
+            if (custom_chunk == null) return base.Read(reader);
             if (custom_chunk.ItemExists("save_name")) save_name = custom_chunk.GetString("save_name");
             if (custom_chunk.ItemExists("save_folder")) save_folder = custom_chunk.GetString("save_folder");
             if (custom_chunk.ItemExists("save_extension")) save_extension = custom_chunk.GetString("save_extension");

@@ -255,11 +255,10 @@ namespace Welredex.Data.Components
         public override bool Read(GH_IReader reader)
         {
             bool rc = base.Read(reader);
-            // Reading an older file without these items gives back whatever GetString returns for
-            // missing keys, which replaces the defaults.
-            save_folder = reader.GetString("save_folder");
-            import_decimal = reader.GetString("import_decimal");
-            import_delimiter = reader.GetString("import_delimiter");
+            // An older file without these items keeps the defaults.
+            if (reader.ItemExists("save_folder")) save_folder = reader.GetString("save_folder");
+            if (reader.ItemExists("import_decimal")) import_decimal = reader.GetString("import_decimal");
+            if (reader.ItemExists("import_delimiter")) import_delimiter = reader.GetString("import_delimiter");
             return rc;
         }
 

@@ -98,9 +98,8 @@ namespace Welredex.Data.Components
                     IGH_GeometricGoo geo = goo as IGH_GeometricGoo;
                     if (geo == null)
                     {
-                        // One goo that is not geometric ends the whole solve with no output set,
-                        // even for objects already read.
-                        return;
+                        // A null or non-geometric item is skipped; the others are still read.
+                        continue;
                     }
                     Guid obj_Id = geo.ReferenceID;
 

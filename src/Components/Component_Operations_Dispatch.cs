@@ -159,7 +159,7 @@ namespace Welredex.Data.Components
                                 // Determine the input type and pass the data to the expression engine
                                 //
                                 o = ig.MemberDict[id];
-                                System.Type o_type = o.GetType();
+                                System.Type o_type = o?.GetType();
                                 if (o == null)
                                 {
                                     parser.AddVariable(variableNameForExpression, null as string);
@@ -234,7 +234,7 @@ namespace Welredex.Data.Components
 
                             }
 
-                            DA.SetData(1, igg);
+                            whenFalse.Add(igg);
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, String.Format("Expression failed to return a value for: {0}", String.Join(", ", ins.ToArray())));
                         }
                         else
@@ -266,7 +266,7 @@ namespace Welredex.Data.Components
                             
                         }
 
-                        DA.SetData(1, igg);
+                        whenFalse.Add(igg);
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, String.Format("Expression generated an error for ({0}): {1}", String.Join(", ", ins.ToArray()), expression_exception.Message));
                     }
 

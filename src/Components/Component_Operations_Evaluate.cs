@@ -150,7 +150,7 @@ namespace Welredex.Data.Components
                             // Determine the input type and pass the data to the expression engine
                             //
                             o = ig.MemberDict[id];
-                            System.Type o_type = o.GetType();
+                            System.Type o_type = o?.GetType();
                             if (o == null)
                             {
                                 parser.AddVariable(variableNameForExpression, null as string);

@@ -157,9 +157,10 @@ namespace Welredex.Data.Components
             {
                 double? val = null;
                 double t;
+                IGH_Goo goo;
                 // Primary conversion accepts only direct numeric conversions, so text such as "12"
-                // may not count as a number here.
-                if (GH_Convert.ToDouble(inkObs[i].Value.MemberDict[keyName], out t, GH_Conversion.Primary))
+                // may not count as a number here. A record without the key is not sortable either.
+                if (inkObs[i].Value.MemberDict.TryGetValue(keyName, out goo) && GH_Convert.ToDouble(goo, out t, GH_Conversion.Primary))
                     val = t;
                 else
                 {

@@ -57,14 +57,13 @@ namespace Welredex.Data.Components
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Stays null when nothing is connected, so the GetList call below depends on an input
-            // being present.
+            // Stays null when the item is null or not an inkList; the output list is then empty.
             GH_InkList ink_list = null;
             DA.GetData(0, ref ink_list);
             List<IGH_Goo> list = new List<IGH_Goo>();
             // Copies the items into a fresh list so the output does not share the list object
             // returned by GetList.
-            list.AddRange(ink_list.GetList);
+            if (ink_list != null) list.AddRange(ink_list.GetList);
             DA.SetDataList(0, list);
         }
 

@@ -196,11 +196,11 @@ namespace Welredex.Data.Params
     public class KeySelectAttributes : GH_LinkedParamAttributes
     {
         /// <summary>
-        /// Both grips follow showInputGrip, which starts false, so no grips are drawn unless that
+        /// Each grip follows its own field; both start false, so no grips are drawn unless a
         /// field is set.
         /// </summary>
         public override bool HasInputGrip => showInputGrip;
-        public override bool HasOutputGrip => showInputGrip;
+        public override bool HasOutputGrip => showOutputGrip;
 
         public bool showInputGrip = false;
         public bool showOutputGrip = false;

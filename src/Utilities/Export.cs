@@ -149,15 +149,15 @@ namespace Welredex.Data.Utilities
                 case "Text":
                     string _str;
                     iGH_Goo.CastTo<string>(out _str);
-                    // Inner quotes are doubled in both branches. When quoted, say "hi" becomes
-                    // "say ""hi""".
+                    // Inner quotes are doubled only when quoted (CSV). When quoted, say "hi"
+                    // becomes "say ""hi""".
                     if(includeQuotes)
                     {
                         return "\"" + _str.Replace("\"", "\"\"") + "\"";
                     }
                     else
                     {
-                        return _str.Replace("\"", "\"\"");
+                        return _str;
                     }
                     
 

@@ -103,7 +103,7 @@ namespace Welredex.Data.Utilities
             {
                 return new GH_Integer(valint);
             }
-            else if (double.TryParse(stringValueInput.Replace(decimalSeparator, "."), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valnum))
+            else if (double.TryParse(stringValueInput.Replace(decimalSeparator, "."), NumberStyles.Float, CultureInfo.InvariantCulture, out double valnum))
             {
                 return new GH_Number(valnum);
             }
@@ -237,8 +237,9 @@ namespace Welredex.Data.Utilities
                     foreach (JProperty child in root.Properties())
                     {
                         // Nested objects or arrays arrive as their JSON text and are parsed like
-                        // any other string.
-                        IGH_Goo gooVal = Welredex.Data.Utilities.Import.createIGH_GooFromString(child.Value.ToString(), decimalSeparator);
+                        // any other string. Plain values are written culture-independently.
+                        string text = child.Value is JValue jValue ? jValue.ToString(CultureInfo.InvariantCulture) : child.Value.ToString();
+                        IGH_Goo gooVal = Welredex.Data.Utilities.Import.createIGH_GooFromString(text, decimalSeparator);
                         entryDict.Add(child.Name, gooVal);
 
                     }

@@ -41,9 +41,9 @@ namespace Welredex.Data.Utilities
                                 weblink = (string)json["weblink"];
                                 type = (string)json["type"];
                             }
-                            // Any parsed response marks the version as not the latest, whether or
-                            // not it carried "content".
-                            latest_version = false;
+                            // Only a response that carries "content" marks the version as not the
+                            // latest.
+                            latest_version = !json.ContainsKey("content");
                         }
                     }
                     catch { }

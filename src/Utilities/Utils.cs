@@ -33,7 +33,7 @@ namespace Welredex.Data.Utilities
             {
                 foreach (var member in iob.MemberDict)
                 {
-                    bool valueIsGeometry = typeof(IGH_GeometricGoo).IsAssignableFrom((member.Value.GetType()));
+                    bool valueIsGeometry = member.Value != null && typeof(IGH_GeometricGoo).IsAssignableFrom((member.Value.GetType()));
 
                     if (member.Key == "c9653f08-7fe6-4c36-ae6d-0a7df832f3a3" && valueIsGeometry)
                     {
