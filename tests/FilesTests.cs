@@ -62,7 +62,7 @@ public class FilesTests
         Assert.Contains("<name>bolt</name>", File.ReadAllText(Path.Combine(dir, "a.xml")));
 
         // Text with quotes is written as it is; only CSV doubles them.
-        var (quoteDoc, quoteExport, quoteName, quoteGo) = Exporter(dir, Ink("name", "say \"hi\""));
+        var (quoteDoc, _, quoteName, _) = Exporter(dir, Ink("name", "say \"hi\""));
         quoteName.SetPersistentData("q.json");
         quoteDoc.NewSolution(true);
         Assert.Contains("\"name\": \"say \\\"hi\\\"\"", File.ReadAllText(Path.Combine(dir, "q.json")));
