@@ -58,13 +58,13 @@ namespace Welredex.Data.Params
 			// first input and all outputs get one.
 			if (!drawParameterGrips)
 			{
-				foreach (IGH_Param current in Owner.Params.Input)
+				foreach (IGH_Param input in Owner.Params.Input)
 				{
-					capsule.AddInputGrip(current.Attributes.InputGrip.Y);
+					capsule.AddInputGrip(input.Attributes.InputGrip.Y);
 				}
-				foreach (IGH_Param current2 in Owner.Params.Output)
+				foreach (IGH_Param output in Owner.Params.Output)
 				{
-					capsule.AddOutputGrip(current2.Attributes.OutputGrip.Y);
+					capsule.AddOutputGrip(output.Attributes.OutputGrip.Y);
 				}
 			}
 			else
@@ -104,19 +104,19 @@ namespace Welredex.Data.Params
 				{
 					// The nickname is drawn on a black text capsule inside the inner bounds. It is
 					// disposed right after use.
-					GH_Capsule gH_Capsule2 = GH_Capsule.CreateTextCapsule(base.m_innerBounds, base.m_innerBounds, GH_Palette.Black, Owner.NickName, GH_FontServer.LargeAdjusted, GH_Orientation.vertical_center, 3, 6);
-					gH_Capsule2.Render(graphics, Selected, Owner.Locked, false);
-					gH_Capsule2.Dispose();
+					GH_Capsule textCapsule = GH_Capsule.CreateTextCapsule(base.m_innerBounds, base.m_innerBounds, GH_Palette.Black, Owner.NickName, GH_FontServer.LargeAdjusted, GH_Orientation.vertical_center, 3, 6);
+					textCapsule.Render(graphics, Selected, Owner.Locked, false);
+					textCapsule.Dispose();
 				}
 			}
 			// Boundary dots appear only for task-capable owners: two when tasks are on, one when
 			// they are off.
 			if (drawComponentBaseBox)
 			{
-				IGH_TaskCapableComponent iGH_TaskCapableComponent = Owner as IGH_TaskCapableComponent;
-				if (iGH_TaskCapableComponent != null)
+				IGH_TaskCapableComponent taskComponent = Owner as IGH_TaskCapableComponent;
+				if (taskComponent != null)
 				{
-					if (iGH_TaskCapableComponent.UseTasks)
+					if (taskComponent.UseTasks)
 					{
 						capsule.RenderEngine.RenderBoundaryDots(graphics, 2, impliedStyle);
 					}
