@@ -50,10 +50,10 @@ namespace Welredex.Data
         /// The given list is stored without copying, so later changes to it by the caller show up
         /// in this goo.
         /// </summary>
-        public GH_InkList(List<Grasshopper.Kernel.Types.IGH_Goo> igh_goos)
+        public GH_InkList(List<Grasshopper.Kernel.Types.IGH_Goo> goos)
         {
-            if (igh_goos == null) { igh_goos = new List<IGH_Goo>(); }
-            Value = new InkList(igh_goos);
+            if (goos == null) { goos = new List<IGH_Goo>(); }
+            Value = new InkList(goos);
 
         }
 
@@ -199,7 +199,7 @@ namespace Welredex.Data
         {
             bool result = true;
             try {
-            	List<IGH_Goo> iGH_Goo_list = new List<IGH_Goo>();
+            	List<IGH_Goo> goo_list = new List<IGH_Goo>();
                 // If the chunk is missing, tree.Read throws and the catch returns false with Value
                 // left as it was.
                 var inkList_chunk = reader.FindChunk("m_valuelist");
@@ -213,7 +213,7 @@ namespace Welredex.Data
                      	List<IGH_Goo> branchList = tree.Branches[r];
                    	 	for (int n=0; n<branchList.Count;n++) {
                         	if (branchList[n]!=null) {
-                        		iGH_Goo_list.Add(branchList[n]);
+                        		goo_list.Add(branchList[n]);
                         	}
                     	}
                  	}
@@ -222,7 +222,7 @@ namespace Welredex.Data
                 else result = false;
                 // Value is replaced even when tree.Read failed, leaving an empty list in that
                 // case.
-                Value = new InkList(iGH_Goo_list);
+                Value = new InkList(goo_list);
                 
             }
             catch(System.Exception) {

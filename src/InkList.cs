@@ -29,10 +29,10 @@ namespace Welredex.Data
         /// The caller's list is adopted as is; Clear runs on the field's initial list, never on the
         /// argument.
         /// </summary>
-        public InkList(List<IGH_Goo> _iGH_Goos)
+        public InkList(List<IGH_Goo> goos)
         {
             m_value_list.Clear();
-            m_value_list = _iGH_Goos;
+            m_value_list = goos;
         }
 
         /// <summary>
@@ -40,10 +40,10 @@ namespace Welredex.Data
         /// member would throw here.
         /// </summary>
         public InkList Duplicate() {
-            var memberDict = GetList;
+            var items = GetList;
             var newList = new List<IGH_Goo>();
-            for (int i=0;i<memberDict.Count;i++) {
-                newList.Add(memberDict[i].Duplicate());
+            for (int i=0;i<items.Count;i++) {
+                newList.Add(items[i].Duplicate());
             }
             return new InkList(newList);
         }
@@ -59,15 +59,15 @@ namespace Welredex.Data
         /// </summary>
         public GH_GeometryGroup GetGeometryGroup_Visible() {
 
-            var memberDict = GetList;
+            var items = GetList;
             var myGeoGroup = new GH_GeometryGroup();
 
-            for (int i = 0; i< memberDict.Count;i++) {
+            for (int i = 0; i< items.Count;i++) {
 
-                IGH_Goo igh_goo = memberDict[i];
+                IGH_Goo goo = items[i];
 
-                if (typeof(IGH_GeometricGoo).IsAssignableFrom(igh_goo.GetType())) {
-                    myGeoGroup.Objects.Add((IGH_GeometricGoo)igh_goo);
+                if (typeof(IGH_GeometricGoo).IsAssignableFrom(goo.GetType())) {
+                    myGeoGroup.Objects.Add((IGH_GeometricGoo)goo);
                 }
             }
             return myGeoGroup;
@@ -80,12 +80,12 @@ namespace Welredex.Data
         public InkList Transform(Transform xform)
         {
             InkList transformedList = this.Duplicate();
-            var memberDict = transformedList.GetList;
+            var items = transformedList.GetList;
 
-            for (int i=0;i<memberDict.Count;i++) {
+            for (int i=0;i<items.Count;i++) {
 
-                if (typeof(IGH_GeometricGoo).IsAssignableFrom(memberDict[i].GetType())) {
-                    IGH_GeometricGoo gooObj = (IGH_GeometricGoo)memberDict[i];
+                if (typeof(IGH_GeometricGoo).IsAssignableFrom(items[i].GetType())) {
+                    IGH_GeometricGoo gooObj = (IGH_GeometricGoo)items[i];
                     transformedList.m_value_list[i] = (IGH_Goo)gooObj.Transform(xform);
                 }
             }
@@ -96,10 +96,10 @@ namespace Welredex.Data
         public InkList Morph(SpaceMorph morph)
         {
             InkList morphedList = this.Duplicate();
-            var memberDict = morphedList.GetList;
-            for (int i=0;i<memberDict.Count;i++) {
-                if (typeof(IGH_GeometricGoo).IsAssignableFrom(memberDict[i].GetType())) {
-                    IGH_GeometricGoo gooObj = (IGH_GeometricGoo)memberDict[i];
+            var items = morphedList.GetList;
+            for (int i=0;i<items.Count;i++) {
+                if (typeof(IGH_GeometricGoo).IsAssignableFrom(items[i].GetType())) {
+                    IGH_GeometricGoo gooObj = (IGH_GeometricGoo)items[i];
                     morphedList.m_value_list[i] = (IGH_Goo)gooObj.Morph(morph);
                 }
             }

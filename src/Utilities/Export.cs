@@ -98,9 +98,9 @@ namespace Welredex.Data.Utilities
         /// Maps the comparable types to a code: 1 integer, 2 number, 3 boolean, 4 text. Any other
         /// type gives 0 and false.
         /// </summary>
-        public static bool checkIfComparable(IGH_Goo iGH_Goo, out int o_int)
+        public static bool checkIfComparable(IGH_Goo goo, out int o_int)
         {
-            switch (iGH_Goo.TypeName)
+            switch (goo.TypeName)
             {
                 case "Integer":
                     o_int = 1;
@@ -120,7 +120,7 @@ namespace Welredex.Data.Utilities
             }
         }
 
-        public static string createStringValueForExport(IGH_Goo iGH_Goo,string decimalSeparator, bool includeQuotes)
+        public static string createStringValueForExport(IGH_Goo goo,string decimalSeparator, bool includeQuotes)
         {
 
             // Only the decimal separator is set. With "," the number 3.5 is written "3,5", while
@@ -128,27 +128,27 @@ namespace Welredex.Data.Utilities
             System.Globalization.NumberFormatInfo format = new System.Globalization.NumberFormatInfo();
             format.NumberDecimalSeparator = decimalSeparator;
 
-            switch (iGH_Goo.TypeName)
+            switch (goo.TypeName)
             {
                 case "Number":
                     double _dbl;
-                    iGH_Goo.CastTo<double>(out _dbl);
+                    goo.CastTo<double>(out _dbl);
                     return Convert.ToString(_dbl, format);
 
                 case "Integer":
                     int _int;
-                    iGH_Goo.CastTo<int>(out _int);
+                    goo.CastTo<int>(out _int);
                     return Convert.ToString(_int, format);
 
                 // Booleans come out as "True" or "False".
                 case "Boolean":
                     bool _bool;
-                    iGH_Goo.CastTo<bool>(out _bool);
+                    goo.CastTo<bool>(out _bool);
                     return Convert.ToString(_bool, format);
 
                 case "Text":
                     string _str;
-                    iGH_Goo.CastTo<string>(out _str);
+                    goo.CastTo<string>(out _str);
                     // Inner quotes are doubled only when quoted (CSV). When quoted, say "hi"
                     // becomes "say ""hi""".
                     if(includeQuotes)
@@ -165,11 +165,11 @@ namespace Welredex.Data.Utilities
                 default:
                     if (includeQuotes)
                     {
-                        return "\"" + iGH_Goo.ToString() + "\"";
+                        return "\"" + goo.ToString() + "\"";
                     }
                     else
                     {
-                        return iGH_Goo.ToString();
+                        return goo.ToString();
                     }
             }
         }

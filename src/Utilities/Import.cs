@@ -26,7 +26,7 @@ namespace Welredex.Data.Utilities
         /// string whose value equals Constants.tagThisRhinoGeometry stores the object's own
         /// geometry under that key. Every other value is parsed as text.
         /// </summary>
-        public static void readFromRhinoObject(NameValueCollection userStrings, IGH_Goo iGH_Goo, out Dictionary<string, IGH_Goo>memberDict, bool singleObject)
+        public static void readFromRhinoObject(NameValueCollection userStrings, IGH_Goo geometry, out Dictionary<string, IGH_Goo>memberDict, bool singleObject)
         {
             bool thisRhinoObjectInputAssigned = false;
             Dictionary<string, IGH_Goo> localDict = new Dictionary<string, IGH_Goo>();
@@ -40,7 +40,7 @@ namespace Welredex.Data.Utilities
                 if (userStrings[key] == Constants.tagThisRhinoGeometry)
                 {
                     thisRhinoObjectInputAssigned = true;
-                    localDict.Add(key, iGH_Goo);
+                    localDict.Add(key, geometry);
                 }
                 else
                 {
@@ -59,13 +59,13 @@ namespace Welredex.Data.Utilities
                 // already named "rhinoObject", this Add throws an ArgumentException.
                 if (singleObject)
                 {
-                    localDict.Add("rhinoObject", iGH_Goo);
+                    localDict.Add("rhinoObject", geometry);
                 }
                 else
                 {
                     // This key must match the literal in Utils.mergeMultipleInkObjects, which
                     // renames it to "rhinoObject", "rhinoObject2" and so on when merging.
-                    localDict.Add("c9653f08-7fe6-4c36-ae6d-0a7df832f3a3", iGH_Goo);
+                    localDict.Add("c9653f08-7fe6-4c36-ae6d-0a7df832f3a3", geometry);
                 }
 
             }

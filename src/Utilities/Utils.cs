@@ -87,56 +87,56 @@ namespace Welredex.Data.Utilities
         /// string variable, just as null does. The out parameter returns the same parser instance
         /// that was passed in.
         /// </summary>
-        public static void addToParserExpression(string varname, IGH_Goo iGH_Goo, GH_ExpressionParser gH_ExpressionParser, out GH_ExpressionParser _gH_ExpressionParser)
+        public static void addToParserExpression(string varname, IGH_Goo goo, GH_ExpressionParser parser, out GH_ExpressionParser _parser)
         {
             var var_name = GH_Convert.ToVariableName(varname);
-            var var_type = iGH_Goo?.GetType();
-            if(iGH_Goo == null)
+            var var_type = goo?.GetType();
+            if(goo == null)
             {
-                gH_ExpressionParser.AddVariable(var_name, (string)null);
+                parser.AddVariable(var_name, (string)null);
             }
             else if (var_type == typeof(GH_Boolean))
             {
-                iGH_Goo.CastTo<bool>(out bool value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<bool>(out bool value);
+                parser.AddVariable(var_name, value);
 
             }
             else if (var_type == typeof(GH_Integer))
             {
-                iGH_Goo.CastTo<int>(out int value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<int>(out int value);
+                parser.AddVariable(var_name, value);
             }
             else if (var_type == typeof(GH_Number))
             {
-                iGH_Goo.CastTo<double>(out double value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<double>(out double value);
+                parser.AddVariable(var_name, value);
             }
             else if (var_type == typeof(GH_String))
             {
-                iGH_Goo.CastTo<string>(out string value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<string>(out string value);
+                parser.AddVariable(var_name, value);
             }
             else if (var_type == typeof(GH_Point))
             {
-                iGH_Goo.CastTo<Point3d>(out Point3d value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<Point3d>(out Point3d value);
+                parser.AddVariable(var_name, value);
             }
             else if (var_type == typeof(GH_Plane))
             {
-                iGH_Goo.CastTo<Plane>(out Plane value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<Plane>(out Plane value);
+                parser.AddVariable(var_name, value);
             }
             else if (var_type == typeof(GH_ComplexNumber))
             {
-                iGH_Goo.CastTo<Grasshopper.Kernel.Types.Complex>(out Grasshopper.Kernel.Types.Complex value);
-                gH_ExpressionParser.AddVariable(var_name, value);
+                goo.CastTo<Grasshopper.Kernel.Types.Complex>(out Grasshopper.Kernel.Types.Complex value);
+                parser.AddVariable(var_name, value);
             }
             else
             {
-                gH_ExpressionParser.AddVariable(var_name, (string)null);
+                parser.AddVariable(var_name, (string)null);
             }
 
-            _gH_ExpressionParser = gH_ExpressionParser;
+            _parser = parser;
         }
 
         /// <summary>
