@@ -122,13 +122,13 @@ namespace Welredex.Data.Components
                 }
             }
             
-            var FileExportDialog = new VistaFolderBrowserDialog();
+            var folderDialog = new VistaFolderBrowserDialog();
 
-            FileExportDialog.SelectedPath = openDialogDir;
+            folderDialog.SelectedPath = openDialogDir;
 
             // Only a confirmed folder is stored; a cancelled dialog keeps the current path.
-            if (FileExportDialog.ShowDialog() == DialogResult.OK)
-                directory_string = FileExportDialog.SelectedPath;
+            if (folderDialog.ShowDialog() == DialogResult.OK)
+                directory_string = folderDialog.SelectedPath;
 
             if (directory_string != "") openDialogDir = openDialogDir.EndsWith("\\") ? openDialogDir : openDialogDir + "\\";
 

@@ -167,18 +167,18 @@ namespace Welredex.Data.Components
             // This leading separator sets the custom items apart from the standard component menu.
             Menu_AppendSeparator(menu);
 
-            ToolStripMenuItem item_a = Menu_AppendItem(menu, "Set decimal separator");
-            Menu_AppendTextItem(item_a.DropDown, export_decimal, (GH_MenuTextBox.KeyDownEventHandler)null, SetDecimalSeparator, true);
+            ToolStripMenuItem decimalItem = Menu_AppendItem(menu, "Set decimal separator");
+            Menu_AppendTextItem(decimalItem.DropDown, export_decimal, (GH_MenuTextBox.KeyDownEventHandler)null, SetDecimalSeparator, true);
 
-            ToolStripMenuItem item_b = Menu_AppendItem(menu, "Set delimiter character (csv)");
-            Menu_AppendTextItem(item_b.DropDown, export_delimiter, (GH_MenuTextBox.KeyDownEventHandler)null, SetDelimiterCharacter, true);
+            ToolStripMenuItem delimiterItem = Menu_AppendItem(menu, "Set delimiter character (csv)");
+            Menu_AppendTextItem(delimiterItem.DropDown, export_delimiter, (GH_MenuTextBox.KeyDownEventHandler)null, SetDelimiterCharacter, true);
 
             Menu_AppendSeparator(menu);
 
             // Unlike Import, these items are always enabled; Menu_OpenFile warns when the file
             // does not exist yet.
-            ToolStripMenuItem item = Menu_AppendItem(menu, Constants.openexplorerlabel, Menu_OpenFileLocation, Properties.Resources.welredex_blue);
-            ToolStripMenuItem item3 = Menu_AppendItem(menu, Constants.openfilelabel, Menu_OpenFile, Properties.Resources.welredex_blue);
+            Menu_AppendItem(menu, Constants.openexplorerlabel, Menu_OpenFileLocation, Properties.Resources.welredex_blue);
+            Menu_AppendItem(menu, Constants.openfilelabel, Menu_OpenFile, Properties.Resources.welredex_blue);
         }
 
         /// <summary>
@@ -287,15 +287,15 @@ namespace Welredex.Data.Components
                 initialDirectory = save_folder;
             }
 
-            CommonOpenFileDialog ofd1 = new CommonOpenFileDialog();
-            ofd1.Title = "Select directory to which to export the file";
-            ofd1.InitialDirectory = initialDirectory;
-            ofd1.IsFolderPicker = true;
-            if (ofd1.ShowDialog() == CommonFileDialogResult.Ok)
+            CommonOpenFileDialog folderDialog = new CommonOpenFileDialog();
+            folderDialog.Title = "Select directory to which to export the file";
+            folderDialog.InitialDirectory = initialDirectory;
+            folderDialog.IsFolderPicker = true;
+            if (folderDialog.ShowDialog() == CommonFileDialogResult.Ok)
             {
-                if (!string.IsNullOrWhiteSpace(ofd1.FileName))
+                if (!string.IsNullOrWhiteSpace(folderDialog.FileName))
                 {
-                    save_folder = ofd1.FileName;
+                    save_folder = folderDialog.FileName;
                     ExpireSolution(true);
                 }
             }

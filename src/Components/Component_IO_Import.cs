@@ -170,17 +170,17 @@ namespace Welredex.Data.Components
 
         protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
         {
-            ToolStripMenuItem item4 = Menu_AppendItem(menu, "Set decimal separator");
+            ToolStripMenuItem decimalItem = Menu_AppendItem(menu, "Set decimal separator");
             // Empty text is ignored by the handler, so the separator can never be cleared.
-            Menu_AppendTextItem(item4.DropDown, import_decimal, (GH_MenuTextBox.KeyDownEventHandler)null, SetDecimalSeparator, true);
+            Menu_AppendTextItem(decimalItem.DropDown, import_decimal, (GH_MenuTextBox.KeyDownEventHandler)null, SetDecimalSeparator, true);
 
-            ToolStripMenuItem item5 = Menu_AppendItem(menu, "Set delimiter character (csv)");
-            Menu_AppendTextItem(item5.DropDown, import_delimiter, (GH_MenuTextBox.KeyDownEventHandler)null, SetDelimiterCharacter, true);
+            ToolStripMenuItem delimiterItem = Menu_AppendItem(menu, "Set delimiter character (csv)");
+            Menu_AppendTextItem(delimiterItem.DropDown, import_delimiter, (GH_MenuTextBox.KeyDownEventHandler)null, SetDelimiterCharacter, true);
 
             Menu_AppendSeparator(menu);
 
-            ToolStripMenuItem item = Menu_AppendItem(menu, Constants.openexplorerlabel, Menu_OpenFileLocation, Properties.Resources.welredex_blue, _enable_file_redirect);
-            ToolStripMenuItem item3 = Menu_AppendItem(menu, Constants.openfilelabel, Menu_OpenFile, Properties.Resources.welredex_blue, _enable_file_redirect);
+            Menu_AppendItem(menu, Constants.openexplorerlabel, Menu_OpenFileLocation, Properties.Resources.welredex_blue, _enable_file_redirect);
+            Menu_AppendItem(menu, Constants.openfilelabel, Menu_OpenFile, Properties.Resources.welredex_blue, _enable_file_redirect);
         }
 
         /// <summary>
@@ -285,16 +285,16 @@ namespace Welredex.Data.Components
                 initialDirectory = save_folder;
             }
 
-            CommonOpenFileDialog ofd1 = new CommonOpenFileDialog();
-            ofd1.Title = "Select directory from which to load the file";
-            ofd1.InitialDirectory = initialDirectory;
+            CommonOpenFileDialog folderDialog = new CommonOpenFileDialog();
+            folderDialog.Title = "Select directory from which to load the file";
+            folderDialog.InitialDirectory = initialDirectory;
             // This picks a folder, so FileName holds a directory path and not a file.
-            ofd1.IsFolderPicker = true;
-            if (ofd1.ShowDialog() == CommonFileDialogResult.Ok)
+            folderDialog.IsFolderPicker = true;
+            if (folderDialog.ShowDialog() == CommonFileDialogResult.Ok)
             {
-                if (!string.IsNullOrWhiteSpace(ofd1.FileName))
+                if (!string.IsNullOrWhiteSpace(folderDialog.FileName))
                 {
-                    save_folder = ofd1.FileName;
+                    save_folder = folderDialog.FileName;
                     ExpireSolution(true);
                 }
             }

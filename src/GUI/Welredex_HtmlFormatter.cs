@@ -42,7 +42,7 @@ namespace Welredex.Data.GUI
         /// </summary>
         public string HtmlFormat()
         {
-            List<string> LIST = new List<string>();
+            List<string> html_parts = new List<string>();
 
             // The update notice and a webpage link come first, and only when the update check has
             // not flagged this as the latest version.
@@ -51,47 +51,47 @@ namespace Welredex.Data.GUI
                 string update_notice = "<h3>" + Utilities.UpdateCheck.title + "</h3>";
                 update_notice = update_notice + "<p>" + Utilities.UpdateCheck.message + "<p>";
 
-                LIST.Add("<p><font color=\"#db0755\">");
-                LIST.Add(GH_HtmlFormatter.ReplaceSpecialCharCodes(update_notice));
-                LIST.Add("</font></p>");
+                html_parts.Add("<p><font color=\"#db0755\">");
+                html_parts.Add(GH_HtmlFormatter.ReplaceSpecialCharCodes(update_notice));
+                html_parts.Add("</font></p>");
 
 
-                LIST.Add(String.Format("<font size=3 style=\"font-size: 12pt\"><a href=\"{0}\" target=\"_blank\">", m_link_webpage));
-                LIST.Add(m_link_webpage);
-                LIST.Add("</a></font></font><br><br><hr>" + "<br>");
+                html_parts.Add(String.Format("<font size=3 style=\"font-size: 12pt\"><a href=\"{0}\" target=\"_blank\">", m_link_webpage));
+                html_parts.Add(m_link_webpage);
+                html_parts.Add("</a></font></font><br><br><hr>" + "<br>");
             }
 
             if (m_title != null)
             {
-                LIST.Add("<p><font color=\"#306CB4\"><h3>");
-                LIST.Add(GH_HtmlFormatter.ReplaceSpecialCharCodes(m_title));
-                LIST.Add("</h3></font></p>");
+                html_parts.Add("<p><font color=\"#306CB4\"><h3>");
+                html_parts.Add(GH_HtmlFormatter.ReplaceSpecialCharCodes(m_title));
+                html_parts.Add("</h3></font></p>");
             }
 
             if (m_description != null)
             {
-                LIST.Add("<p><font color=\"#000000\"><font size=3 style=\"font-size: 12pt\">");
-                LIST.Add(GH_HtmlFormatter.ReplaceSpecialCharCodes(m_description));
-                LIST.Add("</font></font></p>");
+                html_parts.Add("<p><font color=\"#000000\"><font size=3 style=\"font-size: 12pt\">");
+                html_parts.Add(GH_HtmlFormatter.ReplaceSpecialCharCodes(m_description));
+                html_parts.Add("</font></font></p>");
             }
 
             if (m_parameterhelp != null)
             {
                 // Parameter help is added as given, without special-character replacement, so it
                 // can carry its own HTML markup.
-                LIST.Add(m_parameterhelp);
+                html_parts.Add(m_parameterhelp);
             }
 
             if (m_link_webpage != null)
             {
-                LIST.Add(String.Format("<hr><font size=3 style=\"font-size: 12pt\"><a href=\"{0}\" target=\"_blank\">", m_link_webpage));
-                LIST.Add(m_link_webpage);
-                LIST.Add("</a></font></font>");
+                html_parts.Add(String.Format("<hr><font size=3 style=\"font-size: 12pt\"><a href=\"{0}\" target=\"_blank\">", m_link_webpage));
+                html_parts.Add(m_link_webpage);
+                html_parts.Add("</a></font></font>");
             }
 
             // Parts are joined with newlines; the layout comes from the tags, not from the line
             // breaks.
-            string joined_result = String.Join(Environment.NewLine, LIST.ToArray());
+            string joined_result = String.Join(Environment.NewLine, html_parts.ToArray());
             return joined_result;
         }
     }

@@ -79,7 +79,7 @@ namespace Welredex.Data.Params
 		/// </summary>
 		public override bool Read(GH_IO.Serialization.GH_IReader reader)
 		{
-			bool flag = base.Read(reader);
+			bool result = base.Read(reader);
 
 			for (int i = base.PersistentData.PathCount - 1, ii = 0; ii <= i; ii++)
 			{
@@ -87,7 +87,7 @@ namespace Welredex.Data.Params
 				List<GH_InkObject> list = base.PersistentData.Branches[ii];
 				int index = list.Count - 1;
 			}
-			return flag;
+			return result;
 		}
 
 		public override bool Write(GH_IO.Serialization.GH_IWriter writer)

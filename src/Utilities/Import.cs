@@ -229,8 +229,8 @@ namespace Welredex.Data.Utilities
             using (StreamReader file = File.OpenText(filePath))
             using (JsonTextReader reader = new JsonTextReader(file))
             {
-                JArray o2 = (JArray)JToken.ReadFrom(reader);
-                foreach (JObject root in o2)
+                JArray records = (JArray)JToken.ReadFrom(reader);
+                foreach (JObject root in records)
                 {
                     Dictionary<string, IGH_Goo> entryDict = new Dictionary<string, IGH_Goo>();
 
