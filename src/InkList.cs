@@ -86,7 +86,7 @@ namespace Welredex.Data
 
                 if (typeof(IGH_GeometricGoo).IsAssignableFrom(items[i].GetType())) {
                     IGH_GeometricGoo gooObj = (IGH_GeometricGoo)items[i];
-                    transformedList.m_value_list[i] = (IGH_Goo)gooObj.Transform(xform);
+                    transformedList.m_value_list[i] = gooObj.Transform(xform);
                 }
             }
 
@@ -100,7 +100,7 @@ namespace Welredex.Data
             for (int i=0;i<items.Count;i++) {
                 if (typeof(IGH_GeometricGoo).IsAssignableFrom(items[i].GetType())) {
                     IGH_GeometricGoo gooObj = (IGH_GeometricGoo)items[i];
-                    morphedList.m_value_list[i] = (IGH_Goo)gooObj.Morph(morph);
+                    morphedList.m_value_list[i] = gooObj.Morph(morph);
                 }
             }
 

@@ -105,7 +105,7 @@ namespace Welredex.Data
                 }
                 else
                 {
-                    newDict.Add(kvp.Key, (IGH_Goo)kvp.Value.Duplicate());
+                    newDict.Add(kvp.Key, kvp.Value.Duplicate());
                 }
             }
 
@@ -237,7 +237,7 @@ namespace Welredex.Data
                 if (typeof(IGH_GeometricGoo).IsAssignableFrom(obj.MemberDict[key].GetType()))
                 {
                     IGH_GeometricGoo geo = (IGH_GeometricGoo)obj.MemberDict[key];
-                    obj.m_memberDict[key] = (IGH_Goo)geo.Transform(xform);
+                    obj.m_memberDict[key] = geo.Transform(xform);
                 }
             }
             return obj;
@@ -252,7 +252,7 @@ namespace Welredex.Data
                 if (typeof(IGH_GeometricGoo).IsAssignableFrom(obj.MemberDict[key].GetType()))
                 {
                     IGH_GeometricGoo geo = (IGH_GeometricGoo)obj.MemberDict[key];
-                    obj.m_memberDict[key] = (IGH_Goo)geo.Morph(morph);
+                    obj.m_memberDict[key] = geo.Morph(morph);
                 }
             }
             return obj;

@@ -168,10 +168,10 @@ namespace Welredex.Data.Components
             Menu_AppendSeparator(menu);
 
             ToolStripMenuItem decimalItem = Menu_AppendItem(menu, "Set decimal separator");
-            Menu_AppendTextItem(decimalItem.DropDown, export_decimal, (GH_MenuTextBox.KeyDownEventHandler)null, SetDecimalSeparator, true);
+            Menu_AppendTextItem(decimalItem.DropDown, export_decimal, null, SetDecimalSeparator, true);
 
             ToolStripMenuItem delimiterItem = Menu_AppendItem(menu, "Set delimiter character (csv)");
-            Menu_AppendTextItem(delimiterItem.DropDown, export_delimiter, (GH_MenuTextBox.KeyDownEventHandler)null, SetDelimiterCharacter, true);
+            Menu_AppendTextItem(delimiterItem.DropDown, export_delimiter, null, SetDelimiterCharacter, true);
 
             Menu_AppendSeparator(menu);
 

@@ -172,10 +172,10 @@ namespace Welredex.Data.Components
         {
             ToolStripMenuItem decimalItem = Menu_AppendItem(menu, "Set decimal separator");
             // Empty text is ignored by the handler, so the separator can never be cleared.
-            Menu_AppendTextItem(decimalItem.DropDown, import_decimal, (GH_MenuTextBox.KeyDownEventHandler)null, SetDecimalSeparator, true);
+            Menu_AppendTextItem(decimalItem.DropDown, import_decimal, null, SetDecimalSeparator, true);
 
             ToolStripMenuItem delimiterItem = Menu_AppendItem(menu, "Set delimiter character (csv)");
-            Menu_AppendTextItem(delimiterItem.DropDown, import_delimiter, (GH_MenuTextBox.KeyDownEventHandler)null, SetDelimiterCharacter, true);
+            Menu_AppendTextItem(delimiterItem.DropDown, import_delimiter, null, SetDelimiterCharacter, true);
 
             Menu_AppendSeparator(menu);
 

@@ -95,13 +95,12 @@ namespace Welredex.Data.Components
                 }
                 else
                 {
-                    IGH_GeometricGoo geo = goo as IGH_GeometricGoo;
-                    if (geo == null)
+                    if (goo == null)
                     {
-                        // A null or non-geometric item is skipped; the others are still read.
+                        // A null item is skipped; the others are still read.
                         continue;
                     }
-                    Guid obj_Id = geo.ReferenceID;
+                    Guid obj_Id = goo.ReferenceID;
 
                     // Geometry that is not referenced from the document is not found here, so
                     // attributes stay null and the item is skipped with no message.

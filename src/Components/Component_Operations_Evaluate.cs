@@ -171,7 +171,7 @@ namespace Welredex.Data.Components
                             {
                                 double val;
                                 o.CastTo(out val);
-                                parser.AddVariable(variableNameForExpression, (double)val);
+                                parser.AddVariable(variableNameForExpression, val);
                             }
                             else if (o_type == typeof(GH_String))
                             {

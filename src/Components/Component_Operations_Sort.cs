@@ -194,7 +194,7 @@ namespace Welredex.Data.Components
             // can only be chosen through the picker. The delay is needed because wires can't be
             // changed while a solution is running.
             if (Params.Input[1].SourceCount > 0)
-                OnPingDocument().ScheduleSolution(10, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
+                OnPingDocument().ScheduleSolution(10, ScheduleCallback);
         }
         private void ScheduleCallback(GH_Document doc)
         {

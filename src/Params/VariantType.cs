@@ -5,7 +5,6 @@ using Grasshopper.Kernel.Expressions;
 using Grasshopper.Kernel.Types;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Runtime.CompilerServices;
 
 namespace Welredex.Data.Params
 {
@@ -97,7 +96,7 @@ namespace Welredex.Data.Params
 		/// <returns>True on success, false on failure.</returns>
 		public override bool CastFrom(object source)
 		{
-			GH_Variant var = GH_Convert.ToVariant(RuntimeHelpers.GetObjectValue(source));
+			GH_Variant var = GH_Convert.ToVariant(source);
 
 			// Returns false when the source cannot be converted. Value is then left unchanged.
 			if (var == null)
