@@ -205,7 +205,7 @@ namespace Welredex.Data.Components
         {
             if (no_data_received.Count > 0)
             {
-                string key_list = string.Join(", ", new List<string>(no_data_received).ToArray());
+                string key_list = string.Join(", ", no_data_received.ToArray());
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, string.Format(Messages.add__no_values_received, key_list));
             }
 

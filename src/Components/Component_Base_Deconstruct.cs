@@ -129,8 +129,8 @@ namespace Welredex.Data.Components
 
 			// Send additional message based on use structures
 			if (differentStructuresUsed)
-				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "" +
-					"" + Welredex.Data.Params.Constants.InkObject.name + "s of different structures were used as an input. \n" +
+				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,
+					Welredex.Data.Params.Constants.InkObject.name + "s of different structures were used as an input. \n" +
 					"As a result, some keys will output a null value as \n" +
 					"this key is not present in the initial " + Welredex.Data.Params.Constants.InkObject.name + ". \n" +
 					"Use the 'Group by Structure' component to get rid of this \n" +
@@ -179,8 +179,8 @@ namespace Welredex.Data.Components
 					return;
 				string keyname = keynames[i];
 
-				Params.Output[i].Name = keyname + "";
-				Params.Output[i].NickName = keyname + "";
+				Params.Output[i].Name = keyname;
+				Params.Output[i].NickName = keyname;
 				Params.Output[i].Description = $"Value from key \"{keyname}\"";
 				Params.Output[i].MutableNickName = false;
 				Params.Output[i].Access = GH_ParamAccess.tree;

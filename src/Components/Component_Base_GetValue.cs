@@ -175,7 +175,7 @@ namespace Welredex.Data.Components
             // remark
             if (nonexistingkeys.Count > 0)
             {
-                string nonexistingkeys_string = String.Join(", ", new List<string>(nonexistingkeys).ToArray());
+                string nonexistingkeys_string = String.Join(", ", nonexistingkeys.ToArray());
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "One or more requested keys could not be found in one or more inkObjects. A null value has been returned. (" + nonexistingkeys_string + ")");
             }
             

@@ -167,7 +167,7 @@ namespace Welredex.Data.Components
                 }
             }
 
-            DA.SetData(0, new GH_InkObject(ob)); ;
+            DA.SetData(0, new GH_InkObject(ob));
 
         }
 

@@ -125,7 +125,7 @@ namespace Welredex.Data.Components
             DA.GetData(0, ref tInkObject);
 
             // deep copy of tInkObject
-            GH_InkObject resultInkObject = new GH_InkObject(tInkObject.Value.Duplicate()); ;
+            GH_InkObject resultInkObject = new GH_InkObject(tInkObject.Value.Duplicate());
 
             // get keys to delete
             keysToDelete = new List<string>();

@@ -92,7 +92,6 @@ namespace Welredex.Data.Components
         /// </summary>
         void Dialog_SelectDirectory(Object sender)
         {
-            string personal_dir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // FilePath is read here before IsFilePathDefined is checked, so this line runs even
             // for a document that has never been saved.
             string docDir = Path.GetDirectoryName(OnPingDocument().FilePath);
@@ -129,8 +128,6 @@ namespace Welredex.Data.Components
             // Only a confirmed folder is stored; a cancelled dialog keeps the current path.
             if (folderDialog.ShowDialog() == DialogResult.OK)
                 directory_string = folderDialog.SelectedPath;
-
-            if (directory_string != "") openDialogDir = openDialogDir.EndsWith("\\") ? openDialogDir : openDialogDir + "\\";
 
             // Forces a new solve so the output and error messages reflect the new path at once.
             ExpireSolution(true);

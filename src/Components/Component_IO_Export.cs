@@ -116,9 +116,6 @@ namespace Welredex.Data.Components
             // reads it back.
             save_extension = ext;
 
-            // Has the same value as full_path above.
-            string filepath = Path.Combine(save_folder, save_name);
-
             // While the toggle is true, every recompute writes the file again and overwrites the
             // previous output.
             if (input_export)
@@ -129,19 +126,19 @@ namespace Welredex.Data.Components
                     case ".csv":
                         label = "CSV";
                         if (!labels.Contains(label)) labels.Add(label);
-                        Export.ExportCSV_Basic(this, input_inkobjects, filepath, export_delimiter, export_decimal);
+                        Export.ExportCSV_Basic(this, input_inkobjects, full_path, export_delimiter, export_decimal);
                         break;
 
                     case ".json":
                         label = "JSON";
                         if (!labels.Contains(label)) labels.Add(label);
-                        Export.ExportJson_Basic(this, input_inkobjects, filepath, export_decimal);
+                        Export.ExportJson_Basic(this, input_inkobjects, full_path, export_decimal);
                         break;
 
                     case ".xml":
                         label = "XML";
                         if (!labels.Contains(label)) labels.Add(label);
-                        Export.ExportXML_Basic(this, input_inkobjects, filepath, export_decimal);
+                        Export.ExportXML_Basic(this, input_inkobjects, full_path, export_decimal);
                         break;
 
                     // An unsupported extension is reported only when export is true.
@@ -219,9 +216,6 @@ namespace Welredex.Data.Components
             }
             else
             {
-                string arg = "/select, \"" + save_folder + "\"";
-                // The quoted /select argument is built but not used; explorer opens the folder
-                // itself.
                 Process.Start("explorer.exe", save_folder);
             }
         }

@@ -222,9 +222,6 @@ namespace Welredex.Data.Components
             }
             else
             {
-                string arg = "/select, \"" + save_folder + "\"";
-                // The quoted /select argument built above is not used; explorer is opened on the
-                // folder itself.
                 Process.Start("explorer.exe", save_folder);
             }
         }

@@ -153,12 +153,11 @@ namespace Welredex.Data.Components
                                 // The key is converted to a legal variable name so it matches the
                                 // name the parser tokenised.
                                 string variableNameForExpression = GH_Convert.ToVariableName(id);
-                                IGH_Goo o = null;
 
                                 //
                                 // Determine the input type and pass the data to the expression engine
                                 //
-                                o = ig.MemberDict[id];
+                                IGH_Goo o = ig.MemberDict[id];
                                 System.Type o_type = o?.GetType();
                                 if (o == null)
                                 {
@@ -254,7 +253,6 @@ namespace Welredex.Data.Components
                     }
                     catch (Exception e)
                     {
-                        Exception expression_exception = e;
                         List<String> ins = new List<String>();
                         foreach (KeyValuePair<string, IGH_Goo> kvp in ig.MemberDict)
                         {
@@ -267,7 +265,7 @@ namespace Welredex.Data.Components
                         }
 
                         whenFalse.Add(igg);
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, String.Format("Expression generated an error for ({0}): {1}", String.Join(", ", ins.ToArray()), expression_exception.Message));
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, String.Format("Expression generated an error for ({0}): {1}", String.Join(", ", ins.ToArray()), e.Message));
                     }
 
 

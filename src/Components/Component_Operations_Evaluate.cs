@@ -144,12 +144,11 @@ namespace Welredex.Data.Components
                             // The key is converted to a legal variable name so it matches the name
                             // the parser tokenised.
                             string variableNameForExpression = GH_Convert.ToVariableName(id);
-                            IGH_Goo o = null;
 
                             //
                             // Determine the input type and pass the data to the expression engine
                             //
-                            o = ig.MemberDict[id];
+                            IGH_Goo o = ig.MemberDict[id];
                             System.Type o_type = o?.GetType();
                             if (o == null)
                             {
@@ -243,7 +242,6 @@ namespace Welredex.Data.Components
                 {
                     // The error message lists all of the record's key names together with the
                     // parser's message.
-                    Exception expression_exception = e;
                     List<String> ins = new List<String>();
                     foreach (KeyValuePair<string, IGH_Goo> kvp in ig.MemberDict)
                     {
@@ -256,7 +254,7 @@ namespace Welredex.Data.Components
                     }
 
                     DA.SetData(0, null);
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, String.Format("Expression generated an error for ({0}): {1}", String.Join(", ", ins.ToArray()), expression_exception.Message));
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, String.Format("Expression generated an error for ({0}): {1}", String.Join(", ", ins.ToArray()), e.Message));
                 }
 
 

@@ -176,7 +176,7 @@ namespace Welredex.Data.Components
             // solution.
             if (non_sortable_keys.Count > 0)
             {
-                string ns_keys = string.Join(", ", new List<string>(non_sortable_keys).ToArray());
+                string ns_keys = string.Join(", ", non_sortable_keys.ToArray());
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The values for one or more inkObjects are not numerical for key \"" + ns_keys + "\".");
                 return;
             }

@@ -79,15 +79,7 @@ namespace Welredex.Data.Params
 		/// </summary>
 		public override bool Read(GH_IO.Serialization.GH_IReader reader)
 		{
-			bool result = base.Read(reader);
-
-			for (int i = base.PersistentData.PathCount - 1, ii = 0; ii <= i; ii++)
-			{
-				Grasshopper.Kernel.Data.GH_Path path = base.PersistentData.get_Path(ii);
-				List<GH_InkObject> list = base.PersistentData.Branches[ii];
-				int index = list.Count - 1;
-			}
-			return result;
+			return base.Read(reader);
 		}
 
 		public override bool Write(GH_IO.Serialization.GH_IWriter writer)

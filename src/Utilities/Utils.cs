@@ -141,13 +141,13 @@ namespace Welredex.Data.Utilities
 
         /// <summary>
         /// Appends a separator in the style the path already uses. "C:/data" becomes "C:/data/" and
-        /// "C:\data " becomes "C:\data\". An empty array trims trailing whitespace. An empty path
+        /// "C:\data " becomes "C:\data\". Trailing whitespace is trimmed first. An empty path
         /// becomes the platform separator alone.
         /// </summary>
         public static string PathAddBackslash(string path)
         {
             if (path == null) throw new ArgumentNullException("path");
-            path = path.TrimEnd(Array.Empty<char>());
+            path = path.TrimEnd();
             if (endsInDirectorySeparator(path))
                 return path;
             else
