@@ -10,7 +10,7 @@ using Welredex.Data.Params;
 using Xunit;
 using static Host;
 
-public class DataJobsTests
+public class DataTests
 {
     [Fact]
     public void Construct_makes_one_inkObject_per_value_with_geometry_flags()
