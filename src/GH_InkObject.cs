@@ -182,7 +182,7 @@ namespace Welredex.Data
                     // The type name is stored for information only; Read rebuilds the value from
                     // the tree data.
                     string typeString = kvp.Value.GetType().FullName;
-                    memberdict_kvp_chunk.SetString("key",kvp. Key);
+                    memberdict_kvp_chunk.SetString("key",kvp.Key);
                     memberdict_kvp_chunk.SetString("typeName",typeString);
 
                     GH_Structure<IGH_Goo> tree = new GH_Structure<IGH_Goo>();
