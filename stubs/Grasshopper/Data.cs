@@ -68,7 +68,6 @@ namespace Grasshopper.Kernel.Data
 
         public List<T> get_DataList(int index) => m_branches[index];
         public List<T> get_DataList(GH_Path path) { int i = m_paths.IndexOf(path); return i < 0 ? null : m_branches[i]; }
-        public GH_Path get_Path(int index) => m_paths[index];
         public T get_FirstItem(bool skipNulls) => AllData(skipNulls).FirstOrDefault();
 
         public IEnumerable<T> AllData(bool skipNulls) => m_branches.SelectMany(b => b).Where(x => !skipNulls || x != null);
